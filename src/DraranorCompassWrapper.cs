@@ -1,0 +1,82 @@
+using System;
+
+public class DraranorCompassWrapper
+{
+	public static void Setup()
+	{
+		Global.instance.gameObject.AddComponent<DraranorCompass>();
+		DraranorCompass.Init("1.0", "YOUR_APP_ID", new string[]
+		{
+			"YOUR_ZONE_ID_1",
+			"YOUR_ZONE_ID_2"
+		}, null);
+		// Each service round starts when a game starts.
+		GameManager.onGameStarted = (Action)Delegate.Combine(GameManager.onGameStarted, new Action(DraranorCompass.StartRound));
+		DraranorCompass.onGrantDigitalProductItem = (Action<string, int>)Delegate.Combine(DraranorCompass.onGrantDigitalProductItem, new Action<string, int>(DraranorCompassWrapper.HandleGrantDigitalProductItem));
+		DraranorCompass.onApplySessionStats = (Action)Delegate.Combine(DraranorCompass.onApplySessionStats, new Action(DraranorCompassWrapper.HandleSyncCompassStats));
+	}
+
+	private static void HandleGrantDigitalProductItem(string product, int quantity)
+	{
+		// Any product other than "coins" is looked up first as a vehicle, then as a costume; a
+		// name matching neither is ignored.
+		if (product.CompareTo("coins") == 0)
+		{
+			GameData.AddMissionCoins(quantity);
+			GameData.Save();
+			CommonScreen.instance.UpdateCoinDisplay();
+		}
+		else
+		{
+			VehicleInfoSet instance = VehicleInfoSet.instance;
+			int index = instance.GetIndex(product);
+			if (index != -1)
+			{
+				GameData.SetVehicleUnlocked(index);
+				GameData.Save();
+				GameManager.instance.LoadVehicleSelectionScene(false, false);
+			}
+			else
+			{
+				CostumeInfoSet instance2 = CostumeInfoSet.instance;
+				int index2 = instance2.GetIndex(product);
+				if (index2 != -1)
+				{
+					GameData.SetCostumeUnlocked(index2);
+					GameData.Save();
+					GameManager.instance.LoadCostumeSelectionScene(false);
+				}
+			}
+		}
+	}
+
+	private static void HandleSyncCompassStats()
+	{
+		// Replays are skipped so watching a run never counts its stats twice.
+		if (BrakesReplayManager.PlayingReplay())
+		{
+			return;
+		}
+		// Distances are sent in thousandths and truncated to int, e.g. 12.3456 becomes 12345.
+		DraranorCompass.IncrementStat("distance_travelled", (int)(GameData.travelledDistance * 1000f));
+		DraranorCompass.IncrementStat("distance_thrown", (int)(GameData.thrownDistance * 1000f));
+		DraranorCompass.IncrementStat("height_thrown", (int)(GameData.thrownHeight * 1000f));
+		DraranorCompass.IncrementStat("car_flips", GameData.carFlips);
+		DraranorCompass.IncrementStat("trees_hit", GameData.treesHit);
+		DraranorCompass.IncrementStat("coins_collected", GameData.coinsCollected);
+		string[] array = new string[]
+		{
+			"FailyFields",
+			"DustyCanyon",
+			"FrostyPeaks",
+			"MagicFields",
+			"ApocalypseDown",
+			"Halloween",
+			"Christmas"
+		};
+		// An index outside the seven theme names yields an empty suffix, so the run is counted
+		// under the bare "theme_runs_" stat.
+		string text = (ThemeInfo.currentIndex >= array.Length || ThemeInfo.currentIndex < 0) ? string.Empty : array[ThemeInfo.currentIndex];
+		DraranorCompass.IncrementStat("theme_runs_" + text, 1);
+	}
+}

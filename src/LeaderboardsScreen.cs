@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class LeaderboardsScreen : MonoBehaviour
+{
+	/// <summary>
+	/// Empty placeholder screen.
+	/// </summary>
+	public LeaderboardsScreen()
+	{		
+	}
+}
