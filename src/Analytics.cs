@@ -554,7 +554,7 @@ public static class Analytics
             // Moves the screen start time forward by the paused span, so time spent in the
             // background is left out of timeSpent. It relies on a resume always following a
             // recorded pause.
-            lastScreenTime -= DateTime.UtcNow - pauseTime;
+            lastScreenTime += DateTime.UtcNow - pauseTime;
         }
     }
 

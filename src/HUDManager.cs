@@ -115,6 +115,8 @@ public class HUDManager : MonoBehaviour
 		if (!GameManager.instance.screenshotMode && currentScreen == Screen.Game)
 		{
 			GoToScreen(Screen.Crashed);
+			fadingToEndScreen = false;
+			ShowDelayedGameOverScreen();
 		}
 	}
 
@@ -147,6 +149,7 @@ public class HUDManager : MonoBehaviour
 		{
 			return;
 		}
+		fadingToEndScreen = true;
 
 		CommonScreen.instance.CloseEffectUI();
 

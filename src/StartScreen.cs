@@ -53,9 +53,8 @@ public class StartScreen : MonoBehaviour
         TimeSpan diff = GameData.TimeToNextPresent();
 
         var timerText = splashUI.transform.Find("Present/Text").GetComponent<Text>();
-        // Only the Minutes part is tested. Hours are shown in the text but do not decide between
-        // the timer and the ready label.
-        timerText.text = diff.Minutes > 0
+        // Any time left shows the timer; none left shows the ready label.
+        timerText.text = diff > TimeSpan.Zero
                         ? Translation.Format("gameoverscreen.tillnextpresent", diff.Hours, diff.Minutes)
                         : Translation.Get("common.ready");
 

@@ -1,7 +1,8 @@
+using System;
 using UnityEngine;
 
 /// <summary>
-/// The player's vehicle: the parts the screens use.
+/// The player's vehicle: the parts the screens use. The driving itself is the physics engine's.
 /// </summary>
 public class Vehicle : MonoBehaviour
 {
@@ -17,5 +18,50 @@ public class Vehicle : MonoBehaviour
 		Armor,
 		LMG,
 		Money
+	}
+
+	public static event Action onVehicleCrashed;
+	public static event Action onVehicleCliffed;
+
+	public bool crashed;
+	public Rigidbody rBody;
+
+	void Awake()
+	{
+		rBody = GetComponent<Rigidbody>();
+	}
+
+	/// <summary>
+	/// A new run: the vehicle is whole again.
+	/// </summary>
+	public void ResetForRun()
+	{
+		crashed = false;
+	}
+
+	/// <summary>
+	/// Anything the vehicle hits ends the run once.
+	/// </summary>
+	void OnCollisionEnter(Collision collision)
+	{
+		if (crashed)
+			return;
+
+		crashed = true;
+		if (onVehicleCrashed != null)
+			onVehicleCrashed();
+	}
+
+	/// <summary>
+	/// A trigger tagged Cliff marks the edge of the road.
+	/// </summary>
+	void OnTriggerEnter(Collider col)
+	{
+		if (crashed || !col.CompareTag("Cliff"))
+			return;
+
+		crashed = true;
+		if (onVehicleCliffed != null)
+			onVehicleCliffed();
 	}
 }

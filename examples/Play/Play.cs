@@ -103,6 +103,8 @@ public static partial class Play
 	/// </summary>
 	public static void Show(TextWriter output)
 	{
+		if (HUDManager.instance != null)
+			output.WriteLine("screen: " + HUDManager.instance.GetCurrentScreen());
 		foreach (GameObject root in GameObject.FindObjectsOfType<Transform>().Where(t => t.parent == null).Select(t => t.gameObject))
 			ShowTree(root.transform, "", output);
 	}

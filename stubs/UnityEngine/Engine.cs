@@ -144,6 +144,7 @@ namespace UnityEngine
         {
             Time.Advance();
             foreach (var op in nextFrame.ToArray()) { nextFrame.Remove(op); op.Complete(); }
+            RunLater();
             RunStarts();
             fixedAccumulator += Time.deltaTime;
             while (fixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0)

@@ -15,7 +15,28 @@ namespace UnityEngine
         static readonly List<AsyncOperation> nextFrame = new List<AsyncOperation>();
         static GameObject prefabHolder;
 
+        static readonly List<KeyValuePair<float, Action>> later = new List<KeyValuePair<float, Action>>();
+
         internal static void CompleteNextFrame(AsyncOperation op) { nextFrame.Add(op); }
+
+        /// <summary>For the service stand-ins: runs an action on a later frame, after the given unscaled seconds.</summary>
+        public static void Later(float seconds, Action action) { later.Add(new KeyValuePair<float, Action>(Time.unscaledTime + seconds, action)); }
+
+        static void RunLater()
+        {
+            foreach (var pair in later.ToArray())
+                if (pair.Key <= Time.unscaledTime && later.Remove(pair))
+                {
+                    try { pair.Value(); }
+                    catch (Exception e) { Report(e); }
+                }
+        }
+
+        /// <summary>The app goes to the background (true) or comes back (false): OnApplicationPause to every script.</summary>
+        public static void ApplicationPause(bool paused)
+        {
+            foreach (var c in Live()) if (c is MonoBehaviour) Call(c, "OnApplicationPause", paused);
+        }
 
         /// <summary>Registers a scene by build index: build makes its objects (they wake after it returns).</summary>
         public static void RegisterScene(int buildIndex, string name, Action build) { SceneManager.Register(buildIndex, name, build); }
@@ -80,22 +101,25 @@ namespace UnityEngine
         {
             foreach (var go in GameObject.all.ToArray()) if (go.transform.parent == null) DestroyNow(go);
             GameObject.all.Clear();
-            behaviours.Clear(); invokes.Clear(); destroyQueue.Clear(); nextFrame.Clear();
+            behaviours.Clear(); invokes.Clear(); destroyQueue.Clear(); nextFrame.Clear(); later.Clear();
             log.Clear(); errors.Clear();
             prefabHolder = null;
             fixedAccumulator = 0;
-            Time.Reset(); Input.Reset(); PlayerPrefs.Reload(); Resources.Reset(); SceneManager.Reset();
-            foreach (var a in assemblies) ResetStatics(a);
+            Time.Reset(); Input.Reset(); PlayerPrefs.Reload(); Resources.Reset(); SceneManager.Reset(); SetScreen(1920, 1080);
+            ResetStatics(typeof(EngineHost).Assembly.GetTypes().Where(t => t.Namespace == null || !t.Namespace.StartsWith("UnityEngine") || t.Namespace == "UnityEngine.Analytics"));
+            foreach (var a in assemblies) ResetStatics(a.GetTypes());
         }
 
-        static void ResetStatics(Assembly assembly)
+        // Static fields go back to their defaults, then the static initializer runs again (called through its
+        // code pointer, since the runtime runs a type initializer only once).
+        static unsafe void ResetStatics(IEnumerable<Type> types)
         {
-            foreach (var type in assembly.GetTypes())
+            foreach (var type in types)
             {
                 if (type.IsGenericTypeDefinition) continue;
                 foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
-                type.TypeInitializer?.Invoke(null, null);
+                if (type.TypeInitializer != null) ((delegate*<void>)type.TypeInitializer.MethodHandle.GetFunctionPointer())();
             }
         }
     }

@@ -230,7 +230,7 @@ namespace UnityEngine
             c.gameObject = this;
             components.Add(c);
             EngineHost.Register(c);
-            if (awake && activeInHierarchy) EngineHost.Wake(c);
+            if (awake && activeInHierarchy && !SceneManagement.SceneManager.building) EngineHost.Wake(c);
             return c;
         }
 

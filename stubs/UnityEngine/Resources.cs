@@ -126,6 +126,7 @@ namespace UnityEngine
         static void Fill(JsonNode node, object target)
         {
             if (!(node is JsonObject obj)) return;
+            if (target is Object o && obj.TryGetPropertyValue("m_Name", out var assetName)) o.name = assetName.GetValue<string>();
             foreach (var f in Fields(target.GetType()))
                 if (obj.TryGetPropertyValue(f.Name, out var value))
                     f.SetValue(target, Convert(value, f.FieldType, f.GetValue(target)));
@@ -143,7 +144,15 @@ namespace UnityEngine
             if (type == typeof(bool)) return node.GetValue<JsonElement>().ValueKind == JsonValueKind.True || node.GetValue<JsonElement>().ValueKind == JsonValueKind.Number && node.GetValue<JsonElement>().GetDouble() != 0;
             if (type.IsPrimitive) return System.Convert.ChangeType(node.GetValue<JsonElement>().GetDouble(), type);
             if (typeof(Object).IsAssignableFrom(type))
-                return node is JsonValue ? Resources.Load(node.GetValue<JsonElement>().GetString(), type) : null;
+            {
+                if (node is JsonValue) return Resources.Load(node.GetValue<JsonElement>().GetString(), type);
+                if (!typeof(ScriptableObject).IsAssignableFrom(type)) return null;
+                // An asset written inline, as a sub-asset; m_Script names its class when it is a subclass.
+                var script = node["m_Script"]?.GetValue<string>();
+                var asset = ScriptableObject.CreateInstance(script == null ? type : AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(script)).First(t => t != null));
+                Fill(node, asset);
+                return asset;
+            }
             if (type.IsArray)
             {
                 var items = node.AsArray();

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// This game's theme: how the menus show it.
+/// </summary>
+public class BrakesThemeInfo : ThemeInfo
+{
+	public string themeUIname;
+}

@@ -1,0 +1,35 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Shows a friend's replay challenge opened from a link, in a panel over the start screen.
+/// </summary>
+public class ChallengeScreen : MonoBehaviour
+{
+	static ChallengeScreen instance;
+
+	public string replayId;
+
+	GameObject panel;
+
+	public bool active
+	{
+		get { return panel.activeSelf; }
+	}
+
+	void Awake()
+	{
+		instance = this;
+		panel = transform.Find("Panel").gameObject;
+		panel.transform.Find("Close").GetComponent<Button>().onClick.AddListener(() => panel.SetActive(false));
+	}
+
+	public static void RegisterDeeplinkHandlers()
+	{
+		DeepLinks.RegisterHandler("challenge", id =>
+		{
+			instance.replayId = id;
+			instance.panel.SetActive(true);
+		});
+	}
+}

@@ -1,0 +1,28 @@
+using UnityEngine;
+
+/// <summary>
+/// The in-app purchase shop.
+/// </summary>
+public class IAPShopScreen : MonoBehaviour
+{
+	public enum MileClubTier
+	{
+		None,
+		Bronze,
+		Silver,
+		Gold
+	}
+
+	/// <summary>
+	/// The player's Mile Club membership, from the highest Mile Club product bought.
+	/// </summary>
+	public static MileClubTier GetUsersFlyerMilesTier()
+	{
+		for (MileClubTier tier = MileClubTier.Gold; tier > MileClubTier.None; tier--)
+		{
+			if (GameData.HasPurchased("fb.mileclub." + (int)tier))
+				return tier;
+		}
+		return MileClubTier.None;
+	}
+}
