@@ -24,10 +24,16 @@ public abstract class BaseTween : MonoBehaviour
 	bool playing;
 	bool reversed;
 
-	void Awake()
+	/// <summary>
+	/// With playOnAwake the tween plays forward from its start each time its object is shown.
+	/// </summary>
+	void OnEnable()
 	{
 		if (playOnAwake)
+		{
+			Reset(true);
 			Play();
+		}
 	}
 
 	public void Play()

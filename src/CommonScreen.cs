@@ -11,12 +11,28 @@ public class CommonScreen : MonoBehaviour
 	public Text distanceLabel;
 
 	GameObject effectUI;
+	Text coinsLabel;
 
 	void Awake()
 	{
 		instance = this;
 		distanceLabel = transform.Find("Distance").GetComponent<Text>();
 		effectUI = transform.Find("EffectUI").gameObject;
+		coinsLabel = transform.Find("Coins").GetComponent<Text>();
+		UpdateCoinDisplay();
+	}
+
+	public void UpdateCoinDisplay()
+	{
+		coinsLabel.text = GameData.GetTotalCoinCount().ToString();
+	}
+
+	/// <summary>
+	/// Hides the shared overlay, as for the update lock.
+	/// </summary>
+	public void HideUI()
+	{
+		gameObject.SetActive(false);
 	}
 
 	/// <summary>

@@ -1,7 +1,8 @@
+using System;
 using UnityEngine;
 
 /// <summary>
-/// All costumes of both drivers, in index order.
+/// All costumes of both drivers, in index order. Costumes 0 and 1 are the two drivers' own.
 /// </summary>
 public class CostumeInfoSet : ScriptableObject
 {
@@ -18,4 +19,37 @@ public class CostumeInfoSet : ScriptableObject
 	}
 
 	public CostumeItemInfo[] data;
+
+	public CostumeItemInfo GetData(int dataIndex)
+	{
+		return data[dataIndex];
+	}
+
+	/// <summary>
+	/// The costume with this product id, or null.
+	/// </summary>
+	public CostumeItemInfo GetData(string id)
+	{
+		return Array.Find(data, c => c.GetId() == id);
+	}
+
+	public CostumeItemInfo GetCostume(int index)
+	{
+		return GetData(index);
+	}
+
+	public CostumeItemInfo GetCostume(string productId)
+	{
+		return GetData(productId);
+	}
+
+	/// <summary>
+	/// The costumes of a map location; -1 gives the extras, the premium ones.
+	/// </summary>
+	public CostumeItemInfo[] GetThemeLocationCostumes(int mapIdx)
+	{
+		if (mapIdx == -1)
+			return Array.FindAll(data, c => c.premium);
+		return Array.FindAll(data, c => c.set == mapIdx && !c.premium);
+	}
 }

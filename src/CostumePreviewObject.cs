@@ -1,12 +1,12 @@
 public class CostumePreviewObject : ItemPreviewObject
 {
-	Costume costume;
+	PlayerCostume costume;
 	Pivot pivot;
 
 
 	public override void Initialize()
 	{
-		costume = GetComponentInChildren<Costume>();
+		costume = GetComponentInChildren<PlayerCostume>();
 		pivot = GetComponent<Pivot>();
 	}
 

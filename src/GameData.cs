@@ -21,9 +21,19 @@ public static class GameData
 	{
 		public long created;
 		public int flags;
+		public int coins;
 		public float distanceTotal;
+		public float distanceApplied;
 		public List<string> purchases = new List<string>();
+		public List<int> vehiclesUnlocked = new List<int>();
+		public List<int> costumesUnlocked = new List<int>();
+		public int vehicle;
+		public int driver;
+		public int[] costume = { 0, 1 };
+		public int armor, shields, lmgs, rockets;
 		public long lastPresent;
+		public int seasonPresentStreak;
+		public long lastSeasonPresent;
 	}
 
 	const string SaveKey = "gamedata";
@@ -74,6 +84,150 @@ public static class GameData
 	}
 
 	/// <summary>
+	/// The distance the map has already shown; the rest animates on its next opening.
+	/// </summary>
+	public static float GetAppliedDistanceTotal()
+	{
+		return save.distanceApplied;
+	}
+
+	public static void SetAppliedDistanceTotal(float distance)
+	{
+		save.distanceApplied = distance;
+	}
+
+	public static void AddDistanceFromReward(int distance)
+	{
+		save.distanceTotal += distance;
+	}
+
+	public static int GetTotalCoinCount()
+	{
+		return save.coins;
+	}
+
+	public static void AddPresentCoins(int coins)
+	{
+		save.coins += coins;
+	}
+
+	public static void AddCoinsByAd(int coins)
+	{
+		save.coins += coins;
+	}
+
+	public static void AddMissionCoins(int coins)
+	{
+		save.coins += coins;
+	}
+
+	public static int GetTotalArmorCount()
+	{
+		return save.armor;
+	}
+
+	public static int GetTotalShieldCount()
+	{
+		return save.shields;
+	}
+
+	public static int GetTotalLMGCount()
+	{
+		return save.lmgs;
+	}
+
+	public static int GetTotalRocketCount()
+	{
+		return save.rockets;
+	}
+
+	public static int GetVehicle()
+	{
+		return save.vehicle;
+	}
+
+	public static void SetVehicle(int index)
+	{
+		save.vehicle = index;
+	}
+
+	public static int GetDriver()
+	{
+		return save.driver;
+	}
+
+	public static void SetDriver(int driver)
+	{
+		save.driver = driver;
+	}
+
+	public static int GetCostume(int driver)
+	{
+		return save.costume[driver];
+	}
+
+	public static void SetCostume(int driver, int index)
+	{
+		save.costume[driver] = index;
+	}
+
+	public static void SetVehicleUnlocked(int index)
+	{
+		if (!save.vehiclesUnlocked.Contains(index))
+			save.vehiclesUnlocked.Add(index);
+	}
+
+	public static void SetCostumeUnlocked(int index)
+	{
+		if (!save.costumesUnlocked.Contains(index))
+			save.costumesUnlocked.Add(index);
+	}
+
+	/// <summary>
+	/// Owned: the first vehicle, one unlocked or bought, or the free one of a location reached.
+	/// </summary>
+	public static bool GetVehicleAvailable(int index)
+	{
+		VehicleInfo vehicle = VehicleInfoSet.instance.data[index];
+		return index == 0 || save.vehiclesUnlocked.Contains(index) || HasPurchased(vehicle.id)
+			|| Array.IndexOf(VehicleInfoSet.instance.GetThemeLocationVehicles(vehicle.set), vehicle) == 0 && LocationReached(vehicle.set);
+	}
+
+	/// <summary>
+	/// Owned: the drivers' own two, one unlocked or bought, or the free one of a location reached.
+	/// </summary>
+	public static bool GetCostumeAvailable(int index)
+	{
+		CostumeItemInfo costume = CostumeInfoSet.instance.data[index];
+		return index <= 1 || save.costumesUnlocked.Contains(index) || GetCostumePurchased(index)
+			|| Array.IndexOf(CostumeInfoSet.instance.GetThemeLocationCostumes(costume.set), costume) == 0 && LocationReached(costume.set);
+	}
+
+	public static bool GetCostumePurchased(int index)
+	{
+		return HasPurchased(CostumeInfoSet.instance.data[index].GetId());
+	}
+
+	static bool LocationReached(int mapIdx)
+	{
+		ThemeMapDatabase.MapLocation location = Seasons.ReverseThemeHijack(ThemeMapDatabase.instance.content[mapIdx]);
+		return save.distanceTotal >= location.unlockDistance;
+	}
+
+	/// <summary>
+	/// The secret vehicles of a map location not yet owned: what its prize can still give.
+	/// </summary>
+	public static VehicleInfo[] GetEligiblePrizeCars(int mapIdx)
+	{
+		return Array.FindAll(ThemeMapDatabase.instance.GetSecretVehiclesInTheme(mapIdx), v => !GetVehicleAvailable(v.index));
+	}
+
+	public static CostumeItemInfo[] GetEligiblePrizeCostumes(int mapIdx)
+	{
+		return Array.FindAll(ThemeMapDatabase.instance.GetSecretCostumesInTheme(mapIdx), c => !GetCostumeAvailable(c.index));
+	}
+
+	/// <summary>
 	/// Zero or less when the present is due; the first one is due at once.
 	/// </summary>
 	public static TimeSpan TimeToNextPresent()
@@ -89,6 +243,25 @@ public static class GameData
 	public static void SetPresentCollected()
 	{
 		save.lastPresent = DateTime.UtcNow.Ticks;
+	}
+
+	/// <summary>
+	/// One seasonal present a day while the season runs.
+	/// </summary>
+	public static bool EligibleForPresentForSeason()
+	{
+		return new DateTime(save.lastSeasonPresent, DateTimeKind.Utc).Date < DateTime.UtcNow.Date;
+	}
+
+	public static int GetPresentsForSeasonCollectedStreak()
+	{
+		return save.seasonPresentStreak;
+	}
+
+	public static void SetPresentForSeasonCollected()
+	{
+		save.seasonPresentStreak++;
+		save.lastSeasonPresent = DateTime.UtcNow.Ticks;
 	}
 
 	public static bool HasPurchased(string productId)

@@ -15,7 +15,25 @@ public class GameManager : MonoBehaviour
 	public static event Action onScreenShotToggled;
 	public static event Action<bool> onApplicationPause;
 
+	/// <summary>
+	/// Set when the server requires a newer version of the app.
+	/// </summary>
+	public static bool gameVersionLocked;
+
+	/// <summary>
+	/// Runs started in this session.
+	/// </summary>
+	public static int totalRuns;
+
+	/// <summary>
+	/// No interstitial ad shows before this unscaled time.
+	/// </summary>
+	static float interstitialAllowedAt;
+	const float InterstitialDelay = 180f;
+
 	public Vehicle playerVehicle;
+	public WorldMap worldMap;
+	public Light mainLight;
 
 	public bool paused;
 	public bool screenshotMode;
@@ -33,6 +51,14 @@ public class GameManager : MonoBehaviour
 	void Awake()
 	{
 		instance = this;
+	}
+
+	/// <summary>
+	/// The map has set itself up; it stays hidden until the Home screen opens it.
+	/// </summary>
+	void Start()
+	{
+		worldMap.gameObject.SetActive(false);
 	}
 
 	public static void LoadSaveGame()
@@ -53,10 +79,43 @@ public class GameManager : MonoBehaviour
 	/// </summary>
 	public static IEnumerator TryShowInterstitial()
 	{
+		if (Time.unscaledTime < interstitialAllowedAt || GameData.HasPaidToRemoveAds())
+			yield break;
+
 		bool closed = false;
 		AdMediation.ShowInterstitial(() => closed = true);
 		while (!closed)
 			yield return null;
+	}
+
+	/// <summary>
+	/// A rewarded ad was just watched: no interstitial for a while.
+	/// </summary>
+	public static void DelayInterstitialAd()
+	{
+		interstitialAllowedAt = Time.unscaledTime + InterstitialDelay;
+	}
+
+	/// <summary>
+	/// Silences the game while an ad plays.
+	/// </summary>
+	public static void MuteGame()
+	{
+		AudioListener.pause = true;
+	}
+
+	public static void UnmuteGame()
+	{
+		AudioListener.pause = false;
+	}
+
+	/// <summary>
+	/// Starts a run from the map, once it has faded out.
+	/// </summary>
+	public static void TriggerGameStart()
+	{
+		HUDManager.instance.GoToScreen(HUDManager.Screen.Game);
+		instance.StartGameIntro();
 	}
 
 	/// <summary>
@@ -67,6 +126,7 @@ public class GameManager : MonoBehaviour
 		playerVehicle.gameObject.SetActive(true);
 		playerVehicle.ResetForRun();
 		running = true;
+		totalRuns++;
 	}
 
 	public void HideVehicle()

@@ -19,4 +19,26 @@ public class Global : MonoBehaviour
 	{
 		instance = this;
 	}
+
+	/// <summary>
+	/// Runs the action once the wait is over, whatever scene is showing then.
+	/// </summary>
+	public static void After(YieldInstruction wait, Action action)
+	{
+		instance.StartCoroutine(Wait(wait, action));
+	}
+
+	static IEnumerator Wait(YieldInstruction wait, Action action)
+	{
+		yield return wait;
+		action();
+	}
+
+	/// <summary>
+	/// Opens the game's page in the store, to update it.
+	/// </summary>
+	public static void GoToStore()
+	{
+		Application.OpenURL("https://play.google.com/store/apps/details?id=" + Application.identifier);
+	}
 }

@@ -5,6 +5,11 @@ using UnityEngine;
 /// </summary>
 public class IAPShopScreen : MonoBehaviour
 {
+	/// <summary>
+	/// The product the shop opens on next.
+	/// </summary>
+	public static string openToProduct;
+
 	public enum MileClubTier
 	{
 		None,

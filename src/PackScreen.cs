@@ -70,8 +70,8 @@ public class PackScreen : MonoBehaviour
                     label = cIInfo.label;
                     specialAbility = cIInfo.specialAbility.ToString();
                     bonusCoins = cIInfo.bonusCoins;
-                    ItemPreviewSystem.ItemType itemType = cIInfo.driver == 0 ? ItemPreviewSystem.ItemType.Racer : 
-                        ItemPreviewSystem.ItemType.Mascot;
+                    ItemPreviewSystem.ItemType itemType = cIInfo.driver == 0 ? ItemPreviewSystem.ItemType.MaleCostume : 
+                        ItemPreviewSystem.ItemType.FemaleCostume;
                     itemImage = ItemPreviewSystem.instance.CreateItemSprite(itemType, itemIndex, 256);
                     IsUnlocked = () =>
                     {

@@ -59,6 +59,7 @@ public class UIMapLocation : MonoBehaviour {
     }
     // Cache info from ThemeMapDatabase
     Button localButton              = pinImage.Get<Button>();
+    button                          = localButton;
     localButton.Set( () => {
       onClick();
     } );
@@ -190,7 +191,7 @@ public class UIMapLocation : MonoBehaviour {
     }
   }
 
-  public void SetLocked( bool locked, bool newUnlock ) {
+  public void SetLocked( bool locked, bool newUnlock = false ) {
     // Locked areas go gray at once, newly unlocked ones fade up, others show full color.
     if( locked ) {
       SetSaturation( 0f );

@@ -25,10 +25,18 @@ public class Vehicle : MonoBehaviour
 
 	public bool crashed;
 	public Rigidbody rBody;
+	public VehicleAbilityManager abilityManager;
 
 	void Awake()
 	{
 		rBody = GetComponent<Rigidbody>();
+		abilityManager = GetComponentInChildren<VehicleAbilityManager>();
+	}
+
+	public void SetGravity(bool on)
+	{
+		foreach (Rigidbody body in GetComponentsInChildren<Rigidbody>())
+			body.useGravity = on;
 	}
 
 	/// <summary>

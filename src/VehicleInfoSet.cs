@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 
 /// <summary>
@@ -18,4 +19,27 @@ public class VehicleInfoSet : ScriptableObject
 	}
 
 	public VehicleInfo[] data;
+
+	public VehicleInfo GetData(int dataIndex)
+	{
+		return data[dataIndex];
+	}
+
+	/// <summary>
+	/// The vehicle with this product id, or null.
+	/// </summary>
+	public VehicleInfo GetData(string id)
+	{
+		return Array.Find(data, v => v.id == id);
+	}
+
+	/// <summary>
+	/// The vehicles of a map location; -1 gives the extras, the premium ones.
+	/// </summary>
+	public VehicleInfo[] GetThemeLocationVehicles(int mapIdx)
+	{
+		if (mapIdx == -1)
+			return Array.FindAll(data, v => v.premium);
+		return Array.FindAll(data, v => v.set == mapIdx && !v.premium);
+	}
 }

@@ -1657,7 +1657,7 @@ public class WorldMap : MonoBehaviour
 					break;
 				case MapMilestone.Type.Costume:
 					var costume = CostumeInfoSet.instance.GetData(data.value);
-					var type = costume.driver == 0 ? ItemPreviewSystem.ItemType.CostumeGuy : ItemPreviewSystem.ItemType.CostumeGirl;
+					var type = costume.driver == 0 ? ItemPreviewSystem.ItemType.MaleCostume : ItemPreviewSystem.ItemType.FemaleCostume;
 					image = ItemPreviewSystem.instance.CreateItemSprite(type, costume.index, 512);
 					text = costume.label;
 					this.image.color = Color.white;
@@ -1938,7 +1938,7 @@ public class WorldMap : MonoBehaviour
 
 		public void Show(CostumeItemInfo costume, string price)
 		{
-			GetItem = () => ItemPreviewSystem.instance.GetPreviewObject(costume.driver == 0 ? ItemPreviewSystem.ItemType.CostumeGuy : ItemPreviewSystem.ItemType.CostumeGirl, costume.index);
+			GetItem = () => ItemPreviewSystem.instance.GetPreviewObject(costume.driver == 0 ? ItemPreviewSystem.ItemType.MaleCostume : ItemPreviewSystem.ItemType.FemaleCostume, costume.index);
 
 			// dynamic camera stuff to better compensate for drivers on devices that are tall and spindly
 
@@ -2352,7 +2352,7 @@ public class WorldMap : MonoBehaviour
 								// Costume if they don't have one
 								costumeTest = (CostumeItemInfo info, int i) =>
 								{
-									if(info.set > maxSet || i == 0 || i == 1 || GameData.GetCostumePurchased(i) || GameData.GetCostume(GameData.GetDriver()) == i || CostumeInfoSet.instance.GetCostume(i).specialAbility != Instruments.SpecialAbility.None)
+									if(info.set > maxSet || i == 0 || i == 1 || GameData.GetCostumePurchased(i) || GameData.GetCostume(GameData.GetDriver()) == i || CostumeInfoSet.instance.GetCostume(i).specialAbility != CrashEffect.Effect.None)
 									{
 										return false;
 									}
@@ -2365,7 +2365,7 @@ public class WorldMap : MonoBehaviour
 								// Costume if they don't have one
 								costumeTest = (CostumeItemInfo info, int i) =>
 								{
-									if(info.set > maxSet || i == 0 || i == 1 || GameData.GetCostumePurchased(i) || GameData.GetCostume(GameData.GetDriver()) == i || CostumeInfoSet.instance.GetCostume(i).specialAbility != Instruments.SpecialAbility.None)
+									if(info.set > maxSet || i == 0 || i == 1 || GameData.GetCostumePurchased(i) || GameData.GetCostume(GameData.GetDriver()) == i || CostumeInfoSet.instance.GetCostume(i).specialAbility != CrashEffect.Effect.None)
 									{
 										return false;
 									}
@@ -2413,7 +2413,7 @@ public class WorldMap : MonoBehaviour
 
 						Func<CostumeItemInfo, int, bool> premiumCostumeTest = (CostumeItemInfo info, int i) =>
 						{
-							if(i == 0 || i == 1 || GameData.GetCostumePurchased(i) || GameData.GetCostume(GameData.GetDriver()) == i || CostumeInfoSet.instance.GetCostume(i).specialAbility != Instruments.SpecialAbility.None)
+							if(i == 0 || i == 1 || GameData.GetCostumePurchased(i) || GameData.GetCostume(GameData.GetDriver()) == i || CostumeInfoSet.instance.GetCostume(i).specialAbility != CrashEffect.Effect.None)
 							{
 								return false;
 							}
@@ -2486,7 +2486,7 @@ public class WorldMap : MonoBehaviour
 					break;
 				case GiftType.COSTUME:
 					var costume = CostumeInfoSet.instance.GetData(idx);
-					var cType = costume.driver == 0 ? ItemPreviewSystem.ItemType.CostumeGuy : ItemPreviewSystem.ItemType.CostumeGirl;
+					var cType = costume.driver == 0 ? ItemPreviewSystem.ItemType.MaleCostume : ItemPreviewSystem.ItemType.FemaleCostume;
 					image = ItemPreviewSystem.instance.CreateItemSprite(cType, costume.index, 512);
 					text = costume.label;
 					this.image.color = Color.white;

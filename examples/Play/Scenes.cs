@@ -4,15 +4,17 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static partial class Play
 {
-	static readonly string[] screenNames = { "VehicleTrialScreen", "PresentCollectScreen", "GiftCollectScreen", "StartScreen", "HomeScreen", "GameScreen", "PauseScreen", "CrashScreen", "GameOverScreen", "PrizeScreen", "SettingsScreen", "CreditsScreen", "DraranorScreen", "ScreenshotScreen", "PlayGamesScreen", "ReviveStartScreen", "MissionsScreen", "IAPShopScreen", "ShopPanel", "PowerupSelectScreen" };
+	public static readonly string[] screenNames = { "VehicleTrialScreen", "PresentCollectScreen", "GiftCollectScreen", "StartScreen", "HomeScreen", "GameScreen", "PauseScreen", "CrashScreen", "GameOverScreen", "PrizeScreen", "SettingsScreen", "CreditsScreen", "DraranorScreen", "ScreenshotScreen", "PlayGamesScreen", "ReviveStartScreen", "MissionsScreen", "IAPShopScreen", "ShopPanel", "PowerupSelectScreen" };
 
 	static partial void RegisterScenes()
 	{
 		EngineHost.RegisterResource(Global.ResourceRoot + "/SplashAudio", new AudioClip { name = "SplashAudio" });
+		RegisterPrefabs();
 		EngineHost.RegisterScene(0, "Splash", BuildSplash);
 		EngineHost.RegisterScene(1, "Game", BuildGame);
 	}
@@ -31,10 +33,23 @@ public static partial class Play
 	/// <summary>
 	/// Scene 1: the main canvas with the HUD and its screens, and the game's objects.
 	/// </summary>
+	static readonly string[] abilityIcons = { "None", "Missiles", "Shield", "Armor", "LMG", "Money", "Confetti", "Fireworks", "Ghost" };
+
 	static void BuildGame()
 	{
-		Make("Canvas", typeof(Canvas), typeof(CanvasGroup));
+		var vehicle = Make("Vehicle", typeof(Rigidbody), typeof(BoxCollider));
+		vehicle.layer = LayerMask.NameToLayer("Vehicle");
+		Make("Vehicle/Abilities", typeof(VehicleAbilityManager));
+		vehicle.AddComponent<Vehicle>();
+		var game = Make("GameManager", typeof(GameManager)).GetComponent<GameManager>();
+		game.playerVehicle = vehicle.GetComponent<Vehicle>();
+		game.mainLight = Make("MainLight", typeof(Light)).GetComponent<Light>();
+		BuildWorldMapRig();
+		BuildItemPreviewSystem();
+
+		var canvas = Make("Canvas", typeof(Canvas), typeof(CanvasGroup));
 		BuildStartScreen();
+		BuildHomeScreen();
 		BuildDraranorScreen();
 		Make("Canvas/GameScreen/Speedo/Needle", typeof(SpeedoNeedle));
 		var needle = EngineHost.Find("Canvas/GameScreen/Speedo/Needle").GetComponent<SpeedoNeedle>();
@@ -57,10 +72,303 @@ public static partial class Play
 		audioManager.ambience = audio.transform.Find("Ambience").gameObject;
 		audioManager.soundEffects = Array.ConvertAll(Enum.GetNames(typeof(AudioManager.SoundType)), n => Resources.Load<AudioClip>("Sounds/" + n));
 
-		var vehicle = Make("Vehicle", typeof(Rigidbody), typeof(BoxCollider), typeof(Vehicle));
-		vehicle.layer = LayerMask.NameToLayer("Vehicle");
-		Make("GameManager", typeof(GameManager)).GetComponent<GameManager>().playerVehicle = vehicle.GetComponent<Vehicle>();
+		Make("Canvas/CommonScreen/Coins", typeof(Text));
+		Make("Canvas/Highlight/Dimmer").SetActive(false);
+		Make("Canvas/Highlight", typeof(HighlightElement));
+		Make("Canvas/CoinBlinger/Bling/Text", typeof(Text));
+		Make("Canvas/CoinBlinger", typeof(CoinBlinger)).GetComponent<CoinBlinger>().canvasRect = (RectTransform)canvas.transform;
+		BuildDialog("Canvas/DynamicDialog");
+		Make("Canvas/AllPacksScreen", typeof(AllPacksScreen));
+		BuildPackScreen();
+		BuildWorldMap();
+		game.worldMap = EngineHost.Find("Canvas/WorldMap").GetComponent<WorldMap>();
 		Make("GoogleAnalytics", typeof(GoogleAnalyticsV4));
+	}
+
+	/// <summary>
+	/// The placeholder models: a prefab per vehicle, and per costume the meshes it puts on the doll.
+	/// </summary>
+	static void RegisterPrefabs()
+	{
+		foreach (VehicleInfo info in VehicleInfoSet.instance.data)
+		{
+			var prefab = new GameObject(info.id, typeof(Rigidbody), typeof(Vehicle));
+			Child(prefab, "Body", typeof(MeshFilter), typeof(MeshRenderer));
+			Child(prefab, "Abilities", typeof(VehicleAbilityManager));
+			EngineHost.RegisterPrefab(Global.ResourceRoot + "/Vehicles/" + info.id, prefab);
+		}
+		foreach (CostumeItemInfo info in CostumeInfoSet.instance.data)
+		{
+			var prefab = new GameObject(info.GetCostumeID());
+			Child(prefab, "Top", typeof(MeshFilter)).GetComponent<MeshFilter>().mesh.name = info.GetCostumeID() + ".top";
+			Child(prefab, "Legs", typeof(MeshFilter)).GetComponent<MeshFilter>().mesh.name = info.GetCostumeID() + ".legs";
+			EngineHost.RegisterPrefab(Global.ResourceRoot + "/Costumes/" + info.GetCostumeID(), prefab);
+		}
+	}
+
+	static GameObject Child(GameObject parent, string name, params Type[] components)
+	{
+		var child = new GameObject(name, components);
+		child.transform.SetParent(parent.transform, false);
+		return child;
+	}
+
+	/// <summary>
+	/// A PopupDialog whose option buttons close it with their result, as the inspector wires them.
+	/// </summary>
+	static PopupDialog Popup(string path, params string[] options)
+	{
+		var popup = Make(path, typeof(PopupDialog)).GetComponent<PopupDialog>();
+		for (int i = 0; i < options.Length; i++)
+		{
+			int result = i;
+			Make(path + "/Dialog/Options/" + options[i], typeof(Button)).GetComponent<Button>().onClick.AddListener(() => popup.Close(result));
+		}
+		popup.gameObject.SetActive(false);
+		return popup;
+	}
+
+	static void BuildDialog(string root)
+	{
+		foreach (string text in new[] { "Title", "Message", "Options/Option/Text" })
+			Make(root + "/Dialog/" + text, typeof(Text));
+		Make(root + "/Dialog/Icon", typeof(Image));
+		Make(root + "/Dialog/Mission");
+		Make(root + "/Dialog/Options/Option", typeof(Button));
+		Make(root).SetActive(false);
+	}
+
+	static void BuildHomeScreen()
+	{
+		const string root = "Canvas/HomeScreen";
+		Make(root + "/UpdateLock/version", typeof(Text));
+		Make(root + "/UpdateLock", typeof(Button)).SetActive(false);
+		Make(root + "/Main/Missions/Counter/Text", typeof(Text));
+		Make(root + "/Main/Missions/Prize");
+		Make(root + "/Main/Missions/New");
+		Make(root + "/Main/Missions", typeof(Button), typeof(MissionButton));
+		Make(root + "/Main/NotificationArea/ScreenDimmer", typeof(Button));
+		Make(root + "/Main/NotificationArea/List/Item/Text", typeof(Text));
+		Make(root + "/Main/NotificationArea/List/Item", typeof(Button));
+		Make(root + "/Main/NotificationArea", typeof(CanvasGroup), typeof(NotificationArea)).SetActive(false);
+		Make(root + "/Main/NotificationsButton/Counter/text", typeof(Text));
+		Make(root + "/Main/NotificationsButton", typeof(Button));
+		Make(root + "/Main/SettingsButton", typeof(Button));
+		Make(root + "/Main/IAPShopButton", typeof(Button));
+		Make(root + "/TransactionStatus/Text", typeof(Text));
+		Make(root + "/TransactionStatus").SetActive(false);
+		Make(root, typeof(HomeScreen));
+	}
+
+	static void BuildWorldMapRig()
+	{
+		Make("WorldMapRig/Camera", typeof(Camera));
+		for (int i = 0; i < ThemeMapDatabase.instance.content.Length; i++)
+			Make("WorldMapRig/Plates/MapTileMesh/Plate" + i, typeof(MeshFilter), typeof(MeshRenderer));
+		Make("WorldMapRig", typeof(WorldMapRig));
+	}
+
+	static void BuildItemPreviewSystem()
+	{
+		const string root = "ItemPreviewSystem";
+		Make(root + "/RenderPosition/Camera", typeof(Camera));
+		foreach (string doll in new[] { "MaleCostume", "FemaleCostume" })
+		{
+			foreach (string part in new[] { "Doll/Top", "Doll/Legs", "Doll/Head/Face" })
+				Make(root + "/Pool/" + doll + "/" + part, typeof(MeshFilter), typeof(MeshRenderer));
+			Make(root + "/Pool/" + doll + "/Doll", typeof(PlayerCostume));
+			Make(root + "/Pool/" + doll, typeof(Pivot), typeof(CostumePreviewObject));
+		}
+		Make(root + "/Pool/Vehicle", typeof(Pivot), typeof(VehiclePreviewObject));
+		foreach (string light in new[] { "Back", "Fill", "Key" })
+			Make(root + "/LightingRig/" + light, typeof(Light));
+		Make(root, typeof(ItemPreviewSystem));
+	}
+
+	static void BuildWorldMap()
+	{
+		const string root = "Canvas/WorldMap";
+		const string content = root + "/Area/Viewport/Content";
+		var area = Make(root + "/Area", typeof(ScrollRect)).GetComponent<ScrollRect>();
+		area.viewport = (RectTransform)Make(root + "/Area/Viewport").transform;
+		area.content = (RectTransform)Make(content).transform;
+		area.content.sizeDelta = new Vector2(1920, 3000);
+		Make(content + "/GuidePlate", typeof(RawImage));
+		Make(content + "/LocationPins");
+		var road = ThemeMapDatabase.instance.GetAllValidLocations();
+		for (int i = 0; i < road.Length; i++)
+		{
+			string pin = content + "/" + road[i].id;
+			Make(pin + "/Icon/Completion", typeof(Text));
+			Make(pin + "/Icon", typeof(Image), typeof(Button), typeof(TweenScale));
+			Make(pin).transform.localPosition = new Vector3(i % 2 == 0 ? -300 : 300, -1200 + i * 600, 0);
+			if (i == 0)
+				Make(pin + "/TapHint");
+			if (i < road.Length - 1)
+			{
+				Make(pin + "/Progression/Start");
+				Make(pin + "/Progression/End").transform.position = new Vector3(i % 2 == 0 ? 300 : -300, -1200 + (i + 1) * 600, 0);
+				Make(pin + "/Progression", typeof(FilledPath2D));
+			}
+			Make(pin, typeof(UIMapLocation)).GetComponent<UIMapLocation>().themeMapLocation = road[i].id;
+		}
+		foreach (string type in Enum.GetNames(typeof(MapMilestone.Type)))
+			Make(content + "/Milestones/" + type + "/Locked");
+		Make(content + "/LineEndCap");
+		Make(content + "/LineRenderer", typeof(CanvasLineRenderer));
+		Make(content + "/Extras", typeof(Button));
+		Make(content + "/TickerContainer", typeof(Mask));
+		Make(root + "/Scrollbar");
+		BuildLocationMenu(root + "/LocationMenu");
+
+		foreach (string part in new[] { "Panel/Photo/Icon", "Panel/Photo/Frame/Image" })
+			Make(root + "/UnlockPopup/" + part, typeof(Image));
+		foreach (string part in new[] { "Panel/Name/Value", "Panel/Name/Note" })
+			Make(root + "/UnlockPopup/" + part, typeof(Text));
+		Make(root + "/UnlockPopup/Panel/Close", typeof(Button));
+		Make(root + "/UnlockPopup").SetActive(false);
+
+		Make(root + "/ItemPopup/Dialog/ImageField/Image", typeof(RawImage), typeof(EventTrigger));
+		Make(root + "/ItemPopup/Dialog/Options/Buy/Text", typeof(Text));
+		Make(root + "/ItemPopup/Dialog/Options/Buy", typeof(Button));
+		Make(root + "/ItemPopup/Dialog/Options/Equip", typeof(Button));
+		Make(root + "/ItemPopup/Dialog/Close", typeof(Button));
+		Make(root + "/ItemPopup/ScreenDimmer", typeof(Button));
+		Make(root + "/ItemPopup/Dialog/Panel/Text", typeof(Text));
+		foreach (string ability in abilityIcons)
+			Make(root + "/ItemPopup/Dialog/SpecialAbility/" + ability);
+		Make(root + "/ItemPopup", typeof(PopupDialog)).SetActive(false);
+
+		BuildRewardPopup(root + "/MilestonePopup", "Image");
+		BuildRewardPopup(root + "/GiftPopup", "Coins", "Miles");
+		Make(root + "/GiftPopup/Panel/Header", typeof(Text));
+
+		Make(root + "/BG", typeof(Image));
+		Make(root + "/Progress/Fill", typeof(Image));
+		Make(root + "/Progress/Text", typeof(Text));
+		Make(root + "/Progress/Skip", typeof(Button));
+		Make(root + "/Progress").SetActive(false);
+
+		var map = Make(root, typeof(WorldMap)).GetComponent<WorldMap>();
+		map.platePopInCurve = map.focusSnapCurve = map.focusRestoreCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+		map.travelledPathColor = Color.white;
+		map.upcomingPathColor = Color.gray;
+		map.lockedPathColor = Color.black;
+	}
+
+	/// <summary>
+	/// A milestone or gift popup: its panel pops in with a scale tween.
+	/// </summary>
+	static void BuildRewardPopup(string root, params string[] frames)
+	{
+		foreach (string frame in frames)
+			Make(root + "/Panel/Frame/" + frame, typeof(Image));
+		foreach (string power in new[] { "Armor", "Shield", "LMG", "Missile" })
+			Make(root + "/Panel/Frame/" + power, typeof(Image));
+		Make(root + "/Panel/Name", typeof(Text));
+		Make(root + "/Panel/Options/Equip", typeof(Button));
+		Make(root + "/Panel/Options/Done", typeof(Button));
+		var pop = Make(root + "/Panel", typeof(TweenScale)).GetComponent<TweenScale>();
+		pop.from = Vector3.zero;
+		pop.duration = 0.2f;
+		pop.playOnAwake = true;
+		Make(root).SetActive(false);
+	}
+
+	static void BuildLocationMenu(string root)
+	{
+		Make(root + "/Dimmer", typeof(Button));
+		Make(root + "/PinArea/Name", typeof(Text));
+		Make(root + "/PinArea/Target");
+		Make(root + "/Postcard/Stamp/Icon", typeof(Image));
+		Make(root + "/Postcard/Name/Value", typeof(Text));
+		Make(root + "/Postcard/Name/Note", typeof(Text));
+		Make(root + "/Postcard/PhotoLayout/Photo/Frame/Image", typeof(Image));
+
+		string view = root + "/Items/Scrollview";
+		string tile = view + "/Viewport/Content/Tile";
+		Make(tile + "/Icon", typeof(Image), typeof(TweenScale));
+		foreach (string mark in new[] { "Locked", "Selected", "Loading", "Free", "Special", "Secret" })
+			Make(tile + "/" + mark);
+		Make(tile + "/View", typeof(Button));
+		foreach (string ability in abilityIcons)
+			Make(tile + "/SpecialAbility/" + ability);
+		Make(tile, typeof(Button));
+		var scroll = Make(view, typeof(ScrollRect)).GetComponent<ScrollRect>();
+		scroll.viewport = (RectTransform)EngineHost.Find(view + "/Viewport").transform;
+		scroll.content = (RectTransform)Make(view + "/Viewport/Content", typeof(GridLayoutGroup), typeof(CanvasGroup)).transform;
+		scroll.content.GetComponent<GridLayoutGroup>().constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+		scroll.verticalScrollbar = Make(view + "/Scrollbar", typeof(Scrollbar)).GetComponent<Scrollbar>();
+
+		string options = root + "/Items/Options";
+		foreach (string slot in new[] { "LMG", "Missiles", "Shield", "Armor", "Empty", "Add" })
+			Make(options + "/PlayEquip/Powerups/" + slot);
+		Make(options + "/PlayEquip/Powerups", typeof(Button));
+		Make(options + "/PlayEquip/Play", typeof(Button));
+		Make(options + "/Prize/Price/Text", typeof(Text));
+		Make(options + "/Prize", typeof(Image), typeof(Button), typeof(TweenScale));
+		Make(options + "/AdOp/Price/Text", typeof(Text));
+		Make(options + "/AdOp", typeof(Button), typeof(TweenScale));
+		Make(options + "/Complete");
+		foreach (string tab in new[] { "Vehicles", "Costumes", "Stamps" })
+		{
+			Make(root + "/Items/Tabs/" + tab + "/Selected");
+			Make(root + "/Items/Tabs/" + tab, typeof(Button));
+		}
+
+		string popup = root + "/PowerupSelectPopup";
+		foreach (Vehicle.Ability power in PowerupSelectPopup.powerupList)
+		{
+			string item = popup + "/Panel/Items/" + power;
+			Make(item + "/Options/Shop", typeof(Button));
+			Make(item + "/Options/Use", typeof(Button));
+			Make(item + "/Options/Equipped");
+			Make(item + "/Icon/Count/Text", typeof(Text));
+		}
+		Make(popup + "/Panel/Done", typeof(Button));
+		var pop = Make(popup + "/Panel", typeof(TweenScale)).GetComponent<TweenScale>();
+		pop.from = Vector3.zero;
+		pop.duration = 0.2f;
+		pop.playOnAwake = true;
+		var dim = Make(popup + "/Dimmer", typeof(Image), typeof(TweenColor)).GetComponent<TweenColor>();
+		dim.from = Color.clear;
+		dim.to = new Color(0f, 0f, 0f, 0.5f);
+		dim.duration = 0.2f;
+		dim.playOnAwake = true;
+		Make(popup, typeof(PowerupSelectPopup)).SetActive(false);
+
+		Popup(root + "/InsufficientCoinsDialog", "Close", "BuyCoins", "WatchAd");
+
+		var menu = Make(root, typeof(CanvasGroup), typeof(Animator), typeof(UIMapLocationMenu));
+		var animator = menu.GetComponent<Animator>();
+		EngineHost.AddClip(animator, "Open", 0.3f, "OpenAnimationFinished");
+		EngineHost.AddClip(animator, "Close", 0.3f, "Hide");
+		menu.SetActive(false);
+	}
+
+	static void BuildPackScreen()
+	{
+		const string root = "Canvas/PackScreen";
+		Make(root + "/Back", typeof(Button));
+		Make(root + "/Buy/BG/Text", typeof(Text));
+		Make(root + "/Buy", typeof(Button));
+		Make(root + "/Savings", typeof(Text));
+		Make(root + "/Header/Text", typeof(Text));
+		Make(root + "/BG", typeof(Image));
+		Make(root + "/TransactionStatus/Text", typeof(Text));
+		string item = root + "/Items/Viewport/Content/Item";
+		Make(item + "/ItemRender", typeof(Image));
+		Make(item + "/Icon", typeof(Image));
+		Make(item + "/Name", typeof(Text));
+		foreach (string ability in abilityIcons)
+			Make(item + "/SpecialAbility/Icons/" + ability);
+		Make(item + "/BonusCoins/Text", typeof(Text));
+		var tab = Make(item, typeof(Button), typeof(PackScreenItem)).GetComponent<PackScreenItem>();
+		tab.itemTypes = Array.ConvertAll(Enum.GetNames(typeof(PackScreen.PackItem.Type)), n => Resources.Load<Sprite>("Icons/" + n));
+		var scroll = Make(root + "/Items", typeof(ScrollRect)).GetComponent<ScrollRect>();
+		scroll.viewport = (RectTransform)EngineHost.Find(root + "/Items/Viewport").transform;
+		scroll.content = (RectTransform)Make(root + "/Items/Viewport/Content", typeof(GridLayoutGroup)).transform;
+		Make(root, typeof(CanvasGroup), typeof(PackScreen)).SetActive(false);
 	}
 
 	static void BuildStartScreen()
@@ -68,6 +376,8 @@ public static partial class Play
 		const string root = "Canvas/StartScreen";
 		Make(root + "/Splash/Present/Text", typeof(Text));
 		Make(root + "/Landing/Play", typeof(Image), typeof(Button));
+		Make(root + "/Landing/NotificationArea/List/Item/Text", typeof(Text));
+		Make(root + "/Landing/NotificationArea/List/Item", typeof(Button));
 		Make(root + "/Landing/NotificationArea", typeof(CanvasGroup), typeof(NotificationArea));
 		Make(root + "/Landing/ButtonRow/Customization", typeof(Button));
 		Make(root + "/Landing/ButtonRow/Start/Empty", typeof(Image), typeof(Button), typeof(TweenColor));

@@ -24,6 +24,12 @@ public static class StoreManager
     {
         { "fb.coinpack.1", 990000 }, { "fb.coinpack.2", 2990000 }, { "fb.coinpack.3", 4990000 }, { "fb.coinpack.4", 9990000 },
         { "fb.removeads", 2990000 }, { "fb.coindoubler", 3990000 }, { "fb.distancedoubler", 3990000 },
+        { "fb.mguns.2", 990000 }, { "fb.rockets.1", 990000 }, { "fb.shield.1", 990000 }, { "fb.armor.1", 990000 },
+        { "fb.pack.starter", 4990000 }, { "fb.pack.canyon", 2990000 },
+        { "fb.vehicle.pickup", 1990000 }, { "fb.vehicle.buggy", 1990000 }, { "fb.vehicle.snowmobile", 1990000 }, { "fb.vehicle.tank", 2990000 },
+        { "fb.vehicle.rocketcar", 2990000 }, { "fb.vehicle.limo", 3990000 }, { "fb.vehicle.hearse", 1990000 }, { "fb.vehicle.sleigh", 1990000 },
+        { "fb.costume.cowboy", 990000 }, { "fb.costume.astronaut", 990000 }, { "fb.costume.knight", 990000 }, { "fb.costume.zombie", 990000 },
+        { "fb.costume.witch", 990000 }, { "fb.costume.elf", 990000 }, { "fb.costume.superstar", 1990000 },
     };
     static bool approveNext;
 

@@ -18,6 +18,21 @@ namespace UnityEngine
         public static int GetMask(params string[] layerNames) { int m = 0; foreach (var n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; } return m; }
     }
 
+    public struct Bounds
+    {
+        public Vector3 center, extents;
+        public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
+        public Vector3 size { get { return extents * 2f; } set { extents = value * 0.5f; } }
+        public Vector3 min { get { return center - extents; } }
+        public Vector3 max { get { return center + extents; } }
+        public void SetMinMax(Vector3 min, Vector3 max) { extents = (max - min) * 0.5f; center = min + extents; }
+        public void Encapsulate(Vector3 point) { SetMinMax(Min(min, point), Max(max, point)); }
+        public void Encapsulate(Bounds b) { Encapsulate(b.min); Encapsulate(b.max); }
+        public bool Contains(Vector3 p) { return p.x >= min.x && p.y >= min.y && p.z >= min.z && p.x <= max.x && p.y <= max.y && p.z <= max.z; }
+        static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Min(a.z, b.z)); }
+        static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y), Mathf.Max(a.z, b.z)); }
+    }
+
     // Assets. Placeholders stand for the missing art: blank, with a size where the code reads one.
     public class Texture : Object
     {
@@ -29,7 +44,7 @@ namespace UnityEngine
     public enum FilterMode { Point, Bilinear, Trilinear }
     public enum TextureWrapMode { Repeat, Clamp }
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, Default = 7 }
+    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, RGB565 = 4, ARGB1555 = 6, Default = 7 }
 
     public class Texture2D : Texture
     {
@@ -49,6 +64,7 @@ namespace UnityEngine
         public byte[] EncodeToPNG() { return Array.Empty<byte>(); }
         public byte[] GetRawTextureData() { return Array.Empty<byte>(); }
         public bool LoadImage(byte[] data) { return data != null; }
+        public void LoadRawTextureData(byte[] data) { }
     }
 
     public class RenderTexture : Texture
@@ -138,6 +154,8 @@ namespace UnityEngine
         Material[] materialsValue = { new Material() };
         public bool enabled { get { return enabledValue; } set { enabledValue = value; } }
         public bool isVisible { get { return false; } }
+        /// <summary>The art is missing: a renderer covers its object's unit cube, scaled.</summary>
+        public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
         public Material material { get { return materialsValue.Length > 0 ? materialsValue[0] : null; } set { materialsValue = new[] { value }; } }
         public Material sharedMaterial { get { return material; } set { material = value; } }
         public Material[] materials { get { return materialsValue; } set { materialsValue = value; } }

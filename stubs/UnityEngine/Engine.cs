@@ -328,6 +328,7 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) { return up.Contains(KeyCode.Mouse0 + button); }
         public static bool anyKeyDown { get { return down.Count > 0; } }
         public static float GetAxis(string axisName) { return 0f; }
+        public static string[] GetJoystickNames() { return new string[0]; }
         public static bool GetButtonDown(string buttonName) { return false; }
 
         internal static void Press(KeyCode key) { held.Add(key); down.Add(key); }
@@ -444,5 +445,18 @@ namespace UnityEngine
         public static void DeleteAll() { Store.Clear(); }
         public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(Store)); }
         internal static void Reload() { store = null; }
+    }
+}
+
+namespace UnityEngine
+{
+    /// <summary>Unity's random numbers, from one seedable generator.</summary>
+    public static class Random
+    {
+        static System.Random generator = new System.Random();
+        public static void InitState(int seed) { generator = new System.Random(seed); }
+        public static float value { get { return (float)generator.NextDouble(); } }
+        public static int Range(int minInclusive, int maxExclusive) { return maxExclusive <= minInclusive ? minInclusive : generator.Next(minInclusive, maxExclusive); }
+        public static float Range(float minInclusive, float maxInclusive) { return minInclusive + (float)generator.NextDouble() * (maxInclusive - minInclusive); }
     }
 }

@@ -88,6 +88,23 @@ namespace UnityEngine
             return true;
         }
 
+        /// <summary>Drags the pointer across an object from one screen position to another, in steps, as the
+        /// EventSystem would: begin, a drag per step (one frame each), end.</summary>
+        public static void Drag(GameObject target, Vector2 from, Vector2 to, int steps = 5)
+        {
+            var data = new EventSystems.PointerEventData(null) { position = from, pressPosition = from };
+            foreach (var h in target.GetComponents<EventSystems.IBeginDragHandler>()) h.OnBeginDrag(data);
+            for (int i = 1; i <= steps; i++)
+            {
+                var next = Vector2.Lerp(from, to, i / (float)steps);
+                data.delta = next - data.position;
+                data.position = next;
+                foreach (var h in target.GetComponents<EventSystems.IDragHandler>()) h.OnDrag(data);
+                Frame();
+            }
+            foreach (var h in target.GetComponents<EventSystems.IEndDragHandler>()) h.OnEndDrag(data);
+        }
+
         /// <summary>Finds an active object by a path from a root object ("Canvas/HUD/Start/Play").</summary>
         public static GameObject Find(string path) { return GameObject.Find(path); }
 

@@ -24,17 +24,13 @@ namespace UnityEngine
         public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static Object Load(string path, Type type)
         {
-            string key = type.Name + ":" + path;
-            if (loaded.TryGetValue(key, out var cached) && cached != null) return cached;
+            string key = path;
+            if (loaded.TryGetValue(key, out var cached) && cached != null && type.IsInstanceOfType(cached)) return cached;
             Object result = null;
             if (registered.TryGetValue(path, out var reg) && type.IsInstanceOfType(reg)) result = reg;
             else if (registered.TryGetValue(path, out reg) && reg is GameObject prefab && typeof(Component).IsAssignableFrom(type)) result = prefab.GetComponent(type);
             else if (typeof(ScriptableObject).IsAssignableFrom(type) && FileFor(path, ".json") is string json)
-            {
-                var so = ScriptableObject.CreateInstance(type);
-                JsonUtility.FromJsonOverwrite(File.ReadAllText(json), so);
-                result = so;
-            }
+                result = JsonUtility.LoadAsset(JsonNode.Parse(File.ReadAllText(json)), type);
             else if ((type == typeof(TextAsset) || type == typeof(Object)) && FileFor(path, ".txt", ".json", ".bytes", ".csv", ".xml") is string file)
                 result = new TextAsset(File.ReadAllBytes(file));
             else if (art.Contains(type))
@@ -113,6 +109,16 @@ namespace UnityEngine
         public static string ToJson(object obj) { return ToJson(obj, false); }
         public static string ToJson(object obj, bool prettyPrint) { return ToNode(obj).ToJsonString(new JsonSerializerOptions { WriteIndented = prettyPrint }); }
 
+        // A ScriptableObject asset, in its own file or inline as a sub-asset; m_Script names its class when it
+        // is a subclass of the type asked for.
+        internal static ScriptableObject LoadAsset(JsonNode node, Type type)
+        {
+            var script = node["m_Script"]?.GetValue<string>();
+            var asset = ScriptableObject.CreateInstance(script == null ? type : AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(script)).First(t => t != null));
+            Fill(node, asset);
+            return asset;
+        }
+
         static IEnumerable<FieldInfo> Fields(Type t)
         {
             var fields = new List<FieldInfo>();
@@ -146,12 +152,7 @@ namespace UnityEngine
             if (typeof(Object).IsAssignableFrom(type))
             {
                 if (node is JsonValue) return Resources.Load(node.GetValue<JsonElement>().GetString(), type);
-                if (!typeof(ScriptableObject).IsAssignableFrom(type)) return null;
-                // An asset written inline, as a sub-asset; m_Script names its class when it is a subclass.
-                var script = node["m_Script"]?.GetValue<string>();
-                var asset = ScriptableObject.CreateInstance(script == null ? type : AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(script)).First(t => t != null));
-                Fill(node, asset);
-                return asset;
+                return typeof(ScriptableObject).IsAssignableFrom(type) ? LoadAsset(node, type) : null;
             }
             if (type.IsArray)
             {

@@ -119,6 +119,7 @@ public class StartTests : GameTest
 		Play.Crash();
 		Assert.Equal(HUDManager.Screen.Home, HUDManager.instance.GetCurrentScreen());
 
+		MissionsSystem.RefreshActiveMissions(true);
 		HUDManager.instance.GoToScreen(HUDManager.Screen.Game);
 		GameManager.instance.StartGameIntro();
 		Play.Crash();
@@ -128,16 +129,19 @@ public class StartTests : GameTest
 		Assert.Equal(HUDManager.Screen.Crashed, HUDManager.instance.GetCurrentScreen());
 		EngineHost.Seconds(0.2f);
 		Assert.Equal(HUDManager.Screen.GameOver, HUDManager.instance.GetCurrentScreen());
-		Assert.Equal(1, MissionsSystem.roundsPlayed);
+		Assert.Equal(1f / 3f, RoundsMissionProgress(), 3);
 		HUDManager.instance.GoToEndScreen();
-		Assert.Equal(1, MissionsSystem.roundsPlayed);
+		Assert.Equal(1f / 3f, RoundsMissionProgress(), 3);
 
-		int shown = 0;
-		foreach (Transform screen in hud)
-			if (screen.name.EndsWith("Screen") && screen.name != "CommonScreen" && screen.gameObject.activeSelf)
-				shown++;
-		Assert.Equal(1, shown);
+		Assert.Equal(new[] { "GameOverScreen" }, Array.FindAll(Play.screenNames, name => hud.Find(name).gameObject.activeSelf));
 		NoErrors();
+	}
+
+	static float RoundsMissionProgress()
+	{
+		float progress = -1f;
+		MissionsSystem.CreateAchievementStubs(count => { }, (id, name, description, ratio, rewards, qtys, icon) => { if (id == "rounds.3") progress = ratio; });
+		return progress;
 	}
 
 	[Fact]

@@ -1,0 +1,13 @@
+/// <summary>
+/// The effect a costume plays when the driver crashes.
+/// </summary>
+public class CrashEffect
+{
+	public enum Effect
+	{
+		None,
+		Confetti,
+		Fireworks,
+		Ghost
+	}
+}
