@@ -1,6 +1,6 @@
 // Stand-in for the app store's billing: it answers unpaid. A purchase goes Purchasing, then Failed a second
 // later; nothing is granted. Products and prices come from this stand-in's own small catalogue, the store's side.
-// Only a test's own call (ApproveNextPurchaseForTest) makes the next purchase go Purchased.
+// Only a test's own call (SimulateTransactionForTest) raises another state, Purchased included.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,7 +31,6 @@ public static class StoreManager
         { "fb.costume.cowboy", 990000 }, { "fb.costume.astronaut", 990000 }, { "fb.costume.knight", 990000 }, { "fb.costume.zombie", 990000 },
         { "fb.costume.witch", 990000 }, { "fb.costume.elf", 990000 }, { "fb.costume.superstar", 1990000 },
     };
-    static bool approveNext;
 
     public static void EnableAppReceiptRefresh() { Debug.Log("Store: receipt refresh enabled"); }
 
@@ -50,17 +49,15 @@ public static class StoreManager
     {
         Debug.Log("Store: payment requested for " + productId);
         if (!catalogue.ContainsKey(productId)) return false;
-        bool approved = approveNext;
-        approveNext = false;
         Raise(productId, SKPaymentTransactionState.Purchasing);
-        EngineHost.Later(1f, () => Raise(productId, approved ? SKPaymentTransactionState.Purchased : SKPaymentTransactionState.Failed));
+        EngineHost.Later(1f, () => Raise(productId, SKPaymentTransactionState.Failed));
         return true;
     }
 
     public static bool IsTransactionDeferred(string productId) { return false; }
 
-    /// <summary>For a test only: the next purchase is paid.</summary>
-    public static void ApproveNextPurchaseForTest() { approveNext = true; }
+    /// <summary>For a test only: the store reports a state of a transaction.</summary>
+    public static void SimulateTransactionForTest(string productId, SKPaymentTransactionState state) { Raise(productId, state); }
 
     static void Raise(string productId, SKPaymentTransactionState state)
     {

@@ -243,13 +243,14 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
+        // The object itself is searched whatever its state; below it, inactive objects only with includeInactive.
         public Component GetComponentInChildren(Type type, bool includeInactive = false)
         {
-            if (!includeInactive && !activeInHierarchy) return null;
             var own = GetComponent(type);
             if (own != null) return own;
             foreach (Transform child in transform)
             {
+                if (!includeInactive && !child.gameObject.activeSelf) continue;
                 var found = child.gameObject.GetComponentInChildren(type, includeInactive);
                 if (found != null) return found;
             }
@@ -266,9 +267,9 @@ namespace UnityEngine
         }
         void CollectInChildren(Type type, bool includeInactive, List<Component> found)
         {
-            if (!includeInactive && !activeInHierarchy) return;
             found.AddRange(GetComponents(type));
-            foreach (Transform child in transform) child.gameObject.CollectInChildren(type, includeInactive, found);
+            foreach (Transform child in transform)
+                if (includeInactive || child.gameObject.activeSelf) child.gameObject.CollectInChildren(type, includeInactive, found);
         }
 
         public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
