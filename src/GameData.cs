@@ -121,6 +121,11 @@ public static class GameData
 		save.coins += coins;
 	}
 
+	public static void SpendCoins(int coins)
+	{
+		save.coins -= coins;
+	}
+
 	public static int GetTotalArmorCount()
 	{
 		return save.armor;

@@ -256,7 +256,7 @@ public class ItemPreviewSystem : MonoBehaviour
 			tex.LoadImage(data);
 
 			Rect rect = new Rect(0, 0, tex.width, tex.height);
-			Vector2 anchor = Vector2.zero;
+			Vector2 anchor = new Vector2(0.5f, 0.5f);
 			sprite = Sprite.Create(tex, rect, anchor);
 		}
 		//If no image is available, we must create one.

@@ -136,7 +136,7 @@ public class PowerupSelectPopup : MonoBehaviour {
 			string powerups = string.Empty;
 			for (int i = 0; i < equipped.Length; i++) {
 				if (equipped[i])
-					powerups += (Vehicle.Ability) i;
+					powerups += powerupList[i];
 
 				// Flags are cleared as they are read, so the next opening reports only its own
 				// picks.

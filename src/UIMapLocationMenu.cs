@@ -158,6 +158,7 @@ public class UIMapLocationMenu : MonoBehaviour
         earnCoinsBtnTxt.text = AdMediation.GetRewardAmount("DefaultRewardedVideo", 40).ToString();
 
         completeObj = optionsObj.Find("Complete").gameObject;
+        optionsObj.Get<Button>("Pack").onClick.Set(ShowPack);
 
         var tabsParent = itemsObj.Find("Tabs");
         shopTabsSelected = new GameObject[tabsParent.childCount];
@@ -227,6 +228,7 @@ public class UIMapLocationMenu : MonoBehaviour
         else
         {
             prizeBtn.gameObject.SetActive(false);
+            completeObj.SetActive(false);
         }
 
         // A null location falls back to theme 0, which ShowPack then uses to choose the pack.
@@ -612,8 +614,7 @@ public class UIMapLocationMenu : MonoBehaviour
     {
         if(rewardName == "Credits")
         {
-            // Interaction is turned back on only on a positive Credits reward. Any other result
-            // leaves the canvas group non-interactable.
+            // Only a positive Credits reward pays out; closing the ad turns interaction back on.
             if(rewardAmount > 0)
             {
                 // A single ad never adds more than 200 coins, whatever amount the mediation
@@ -636,6 +637,7 @@ public class UIMapLocationMenu : MonoBehaviour
     void OnAdClosed()
     {
         GameManager.UnmuteGame();
+        EnableInteraction(true);
     }
 
     void OnPrizeRequested(ThemeMapDatabase.MapLocation location)

@@ -51,6 +51,10 @@ public static partial class Play
 		BuildStartScreen();
 		BuildHomeScreen();
 		BuildDraranorScreen();
+		Make("Canvas/PrizeScreen/Icon", typeof(Image));
+		Make("Canvas/PrizeScreen/Name", typeof(Text));
+		Make("Canvas/PrizeScreen/Done", typeof(Button));
+		Make("Canvas/PrizeScreen", typeof(PrizeScreen));
 		Make("Canvas/GameScreen/Speedo/Needle", typeof(SpeedoNeedle));
 		var needle = EngineHost.Find("Canvas/GameScreen/Speedo/Needle").GetComponent<SpeedoNeedle>();
 		needle.baseVelocity = 0f;
@@ -192,7 +196,7 @@ public static partial class Play
 		var area = Make(root + "/Area", typeof(ScrollRect)).GetComponent<ScrollRect>();
 		area.viewport = (RectTransform)Make(root + "/Area/Viewport").transform;
 		area.content = (RectTransform)Make(content).transform;
-		area.content.sizeDelta = new Vector2(1920, 3000);
+		area.content.sizeDelta = new Vector2(1920, 1080);
 		Make(content + "/GuidePlate", typeof(RawImage));
 		Make(content + "/LocationPins");
 		var road = ThemeMapDatabase.instance.GetAllValidLocations();
@@ -201,13 +205,13 @@ public static partial class Play
 			string pin = content + "/" + road[i].id;
 			Make(pin + "/Icon/Completion", typeof(Text));
 			Make(pin + "/Icon", typeof(Image), typeof(Button), typeof(TweenScale));
-			Make(pin).transform.localPosition = new Vector3(i % 2 == 0 ? -300 : 300, -1200 + i * 600, 0);
+			Make(pin).transform.localPosition = new Vector3(i % 2 == 0 ? -100 : 100, -300 + i * 150, 0);
 			if (i == 0)
 				Make(pin + "/TapHint");
 			if (i < road.Length - 1)
 			{
 				Make(pin + "/Progression/Start");
-				Make(pin + "/Progression/End").transform.position = new Vector3(i % 2 == 0 ? 300 : -300, -1200 + (i + 1) * 600, 0);
+				Make(pin + "/Progression/End").transform.localPosition = new Vector3(i % 2 == 0 ? 200 : -200, 150, 0);
 				Make(pin + "/Progression", typeof(FilledPath2D));
 			}
 			Make(pin, typeof(UIMapLocation)).GetComponent<UIMapLocation>().themeMapLocation = road[i].id;
@@ -310,6 +314,7 @@ public static partial class Play
 		Make(options + "/AdOp/Price/Text", typeof(Text));
 		Make(options + "/AdOp", typeof(Button), typeof(TweenScale));
 		Make(options + "/Complete");
+		Make(options + "/Pack", typeof(Button));
 		foreach (string tab in new[] { "Vehicles", "Costumes", "Stamps" })
 		{
 			Make(root + "/Items/Tabs/" + tab + "/Selected");
@@ -364,6 +369,8 @@ public static partial class Play
 			Make(item + "/SpecialAbility/Icons/" + ability);
 		Make(item + "/BonusCoins/Text", typeof(Text));
 		var tab = Make(item, typeof(Button), typeof(PackScreenItem)).GetComponent<PackScreenItem>();
+		((RectTransform)tab.transform).sizeDelta = new Vector2(300, 400);
+		((RectTransform)EngineHost.Find(root + "/Items/Viewport").transform).sizeDelta = new Vector2(1600, 600);
 		tab.itemTypes = Array.ConvertAll(Enum.GetNames(typeof(PackScreen.PackItem.Type)), n => Resources.Load<Sprite>("Icons/" + n));
 		var scroll = Make(root + "/Items", typeof(ScrollRect)).GetComponent<ScrollRect>();
 		scroll.viewport = (RectTransform)EngineHost.Find(root + "/Items/Viewport").transform;

@@ -61,9 +61,66 @@ namespace UnityEngine
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true) { }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
         public bool Resize(int w, int h) { width = w; height = h; pixels = new Color[w * h]; return true; }
-        public byte[] EncodeToPNG() { return Array.Empty<byte>(); }
         public byte[] GetRawTextureData() { return Array.Empty<byte>(); }
-        public bool LoadImage(byte[] data) { return data != null; }
+
+        // PNG, 8-bit RGBA, rows top first (Unity's rows go bottom first).
+        public byte[] EncodeToPNG()
+        {
+            var raw = new System.IO.MemoryStream();
+            for (int y = height - 1; y >= 0; y--)
+            {
+                raw.WriteByte(0);
+                for (int x = 0; x < width; x++) { Color32 c = GetPixel(x, y); raw.Write(new[] { c.r, c.g, c.b, c.a }, 0, 4); }
+            }
+            var png = new System.IO.MemoryStream();
+            png.Write(PngSignature, 0, 8);
+            Chunk(png, "IHDR", BigEndian(width).Concat(BigEndian(height)).Concat(new byte[] { 8, 6, 0, 0, 0 }).ToArray());
+            var packed = new System.IO.MemoryStream();
+            using (var z = new System.IO.Compression.ZLibStream(packed, System.IO.Compression.CompressionLevel.Fastest, true)) raw.WriteTo(z);
+            Chunk(png, "IDAT", packed.ToArray());
+            Chunk(png, "IEND", new byte[0]);
+            return png.ToArray();
+        }
+
+        /// <summary>Reads a PNG as EncodeToPNG writes it (8-bit RGBA, no row filters); false for anything else.</summary>
+        public bool LoadImage(byte[] data)
+        {
+            if (data == null || data.Length < 33 || !data.Take(8).SequenceEqual(PngSignature) || data[24] != 8 || data[25] != 6) return false;
+            int w = ReadBigEndian(data, 16), h = ReadBigEndian(data, 20);
+            var packed = new System.IO.MemoryStream();
+            for (int at = 8; at + 8 <= data.Length; )
+            {
+                int length = ReadBigEndian(data, at);
+                if (System.Text.Encoding.ASCII.GetString(data, at + 4, 4) == "IDAT") packed.Write(data, at + 8, length);
+                at += 12 + length;
+            }
+            packed.Position = 0;
+            var raw = new System.IO.MemoryStream();
+            using (var z = new System.IO.Compression.ZLibStream(packed, System.IO.Compression.CompressionMode.Decompress)) z.CopyTo(raw);
+            byte[] rows = raw.ToArray();
+            if (rows.Length < h * (w * 4 + 1)) return false;
+            Resize(w, h);
+            for (int y = 0; y < h; y++)
+                for (int x = 0; x < w; x++)
+                {
+                    int i = (h - 1 - y) * (w * 4 + 1) + 1 + x * 4;
+                    SetPixel(x, y, new Color32(rows[i], rows[i + 1], rows[i + 2], rows[i + 3]));
+                }
+            return true;
+        }
+
+        static readonly byte[] PngSignature = { 137, 80, 78, 71, 13, 10, 26, 10 };
+        static byte[] BigEndian(int v) { return new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v }; }
+        static int ReadBigEndian(byte[] d, int at) { return d[at] << 24 | d[at + 1] << 16 | d[at + 2] << 8 | d[at + 3]; }
+        static void Chunk(System.IO.Stream png, string type, byte[] body)
+        {
+            byte[] typed = System.Text.Encoding.ASCII.GetBytes(type).Concat(body).ToArray();
+            uint crc = 0xFFFFFFFF;
+            foreach (byte b in typed) { crc ^= b; for (int k = 0; k < 8; k++) crc = (crc >> 1) ^ (0xEDB88320 & (uint)-(int)(crc & 1)); }
+            png.Write(BigEndian(body.Length), 0, 4);
+            png.Write(typed, 0, typed.Length);
+            png.Write(BigEndian((int)~crc), 0, 4);
+        }
         public void LoadRawTextureData(byte[] data) { }
     }
 
