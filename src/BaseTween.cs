@@ -36,8 +36,13 @@ public abstract class BaseTween : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// Plays on from where the tween is, or from the start once it has finished.
+	/// </summary>
 	public void Play()
 	{
+		if (time >= 1f)
+			time = 0f;
 		playing = true;
 	}
 

@@ -24,6 +24,14 @@ public class ChallengeScreen : MonoBehaviour
 		panel.transform.Find("Close").GetComponent<Button>().onClick.AddListener(() => panel.SetActive(false));
 	}
 
+	/// <summary>
+	/// Opens the share sheet with the link in the body's text.
+	/// </summary>
+	public static void GenerateAndShareLink(string url, string subject, string bodyFormat, Transform anchor)
+	{
+		NativeShare.Share(subject, string.Format(bodyFormat, url));
+	}
+
 	public static void RegisterDeeplinkHandlers()
 	{
 		DeepLinks.RegisterHandler("challenge", id =>

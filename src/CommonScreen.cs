@@ -22,6 +22,14 @@ public class CommonScreen : MonoBehaviour
 		UpdateCoinDisplay();
 	}
 
+	/// <summary>
+	/// The distance label stays off until the next run.
+	/// </summary>
+	public void DisableDistanceLabel()
+	{
+		distanceLabel.enabled = false;
+	}
+
 	public void UpdateCoinDisplay()
 	{
 		coinsLabel.text = GameData.GetTotalCoinCount().ToString();

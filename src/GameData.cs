@@ -23,6 +23,8 @@ public static class GameData
 		public int flags;
 		public int coins;
 		public float distanceTotal;
+		public float distanceMax;
+		public float distanceAchieved;
 		public float distanceApplied;
 		public List<string> purchases = new List<string>();
 		public List<int> vehiclesUnlocked = new List<int>();
@@ -81,6 +83,66 @@ public static class GameData
 	public static float GetTravelledDistanceTotal()
 	{
 		return save.distanceTotal;
+	}
+
+	/// <summary>
+	/// The best single run.
+	/// </summary>
+	public static float GetTravelledDistanceMax()
+	{
+		return save.distanceMax;
+	}
+
+	/// <summary>
+	/// The run's distance and coins go into the save, doubled for a player who bought the doubler.
+	/// </summary>
+	public static void ApplySessionStats()
+	{
+		float distance = travelledDistance * (HasDistanceDoubler() ? 2f : 1f);
+		save.distanceTotal += distance;
+		save.distanceMax = Mathf.Max(save.distanceMax, distance);
+		save.coins += coinsCollected * (HasCoinDoubler() ? 2 : 1);
+	}
+
+	/// <summary>
+	/// The road milestones the total distance has passed since the last time give their rewards:
+	/// coins and power-ups are added, vehicles and costumes unlocked.
+	/// </summary>
+	public static void ApplyAchievements()
+	{
+		foreach (MapMilestone milestone in MapMilestoneInfoSet.instance.GetMilestonesInRange(save.distanceAchieved, save.distanceTotal))
+		{
+			switch (milestone.type)
+			{
+				case MapMilestone.Type.Coins: save.coins += int.Parse(milestone.value); break;
+				case MapMilestone.Type.Armor: save.armor += int.Parse(milestone.value); break;
+				case MapMilestone.Type.Shields: save.shields += int.Parse(milestone.value); break;
+				case MapMilestone.Type.LMG: save.lmgs += int.Parse(milestone.value); break;
+				case MapMilestone.Type.Rockets: save.rockets += int.Parse(milestone.value); break;
+				case MapMilestone.Type.Vehicle: SetVehicleUnlocked(VehicleInfoSet.instance.GetData(milestone.value).index); break;
+				case MapMilestone.Type.Costume: SetCostumeUnlocked(CostumeInfoSet.instance.GetData(milestone.value).index); break;
+			}
+		}
+		save.distanceAchieved = save.distanceTotal;
+	}
+
+	public static void ResetSessionStats()
+	{
+		travelledDistance = thrownDistance = thrownHeight = 0f;
+		carFlips = treesHit = coinsCollected = 0;
+	}
+
+	/// <summary>
+	/// A revived run goes on from the distance reached.
+	/// </summary>
+	public static void Revive(float resumeDistance)
+	{
+		travelledDistance = resumeDistance;
+	}
+
+	public static void SpendCoinsOnRevive(int coins)
+	{
+		save.coins -= coins;
 	}
 
 	/// <summary>
@@ -267,6 +329,12 @@ public static class GameData
 	{
 		save.seasonPresentStreak++;
 		save.lastSeasonPresent = DateTime.UtcNow.Ticks;
+	}
+
+	public static void AddPurchase(string productId)
+	{
+		if (!save.purchases.Contains(productId))
+			save.purchases.Add(productId);
 	}
 
 	public static bool HasPurchased(string productId)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Runs the game scene: the save, the player's vehicle, the start of a run, pause and screenshot
@@ -31,9 +32,24 @@ public class GameManager : MonoBehaviour
 	static float interstitialAllowedAt;
 	const float InterstitialDelay = 180f;
 
+	/// <summary>
+	/// True once a run has ended, until the next one starts.
+	/// </summary>
+	public static bool gameOver;
+
+	/// <summary>
+	/// The next run goes on from the last one's distance.
+	/// </summary>
+	public static bool reviving;
+
 	public Vehicle playerVehicle;
 	public WorldMap worldMap;
 	public Light mainLight;
+
+	/// <summary>
+	/// The best single run when this run started.
+	/// </summary>
+	public float bestDistanceAtStart;
 
 	public bool paused;
 	public bool screenshotMode;
@@ -125,8 +141,40 @@ public class GameManager : MonoBehaviour
 	{
 		playerVehicle.gameObject.SetActive(true);
 		playerVehicle.ResetForRun();
+		BrakesReplayManager.StartRun();
+		playerVehicle.bGhost = BrakesReplayManager.PlayingReplay();
+		bestDistanceAtStart = GameData.GetTravelledDistanceMax();
+		CommonScreen.instance.distanceLabel.enabled = true;
+		gameOver = false;
+		reviving = false;
 		running = true;
 		totalRuns++;
+	}
+
+	/// <summary>
+	/// The run is over and its screens are done.
+	/// </summary>
+	public void GameEndProcess()
+	{
+		running = false;
+		paused = false;
+		Time.timeScale = 1f;
+	}
+
+	/// <summary>
+	/// Starts the next run at once: with reloadScene the game scene loads afresh first, and its
+	/// Start screen begins the run (StartScreen.quickStart).
+	/// </summary>
+	public void Restart(bool isQuick, bool reloadScene)
+	{
+		ConfigureNextScene(isQuick);
+		if (reloadScene)
+		{
+			SceneManager.LoadScene(1);
+			return;
+		}
+		HUDManager.instance.GoToScreen(HUDManager.Screen.Game);
+		StartGameIntro();
 	}
 
 	public void HideVehicle()

@@ -284,6 +284,7 @@ public class GameOverScreen : MonoBehaviour
     void OnEnable()
     {
         MissionsSystem.onRankUpNotification += OnRankUp;
+        MissionsSystem.onMissionCompleteNotification += MissionCompleted;
         BrakesMissions.onAddMissionCoins += MissionCoinsAwarded;
         MissionsSystem.onChangedMissionsConfig += ChangedMissionsConfig;
 
@@ -299,6 +300,10 @@ public class GameOverScreen : MonoBehaviour
         // for a new best.
         bestDistanceReward.SetActive(false);
         GameManager.gameOver = true;
+        // Each showing waits for its own restart, and its fade-in turns interaction back on at the
+        // end (onFadeInOver switched the animator off).
+        finishedOnScreen = false;
+        fadeInAnimator.enabled = true;
         StartCoroutine(UpdateState());
     }
 
@@ -351,6 +356,7 @@ public class GameOverScreen : MonoBehaviour
     void OnDisable()
     {
         MissionsSystem.onRankUpNotification -= OnRankUp;
+        MissionsSystem.onMissionCompleteNotification -= MissionCompleted;
         BrakesMissions.onAddMissionCoins -= MissionCoinsAwarded;
         MissionsSystem.onChangedMissionsConfig -= ChangedMissionsConfig;
 
@@ -545,9 +551,9 @@ public class GameOverScreen : MonoBehaviour
     {
         if (signedIn && !scoreReported)
         {
-            // Distance is sent in thousandths as a long. For example, 123.456 m is reported as
-            // 123456. scoreReported keeps a late sign-in from reporting twice.
-            Leaderboards.ReportScore(LEADERBOARD_ID, (long)(GameData.travelledDistance * 1000), true);
+            // The last round's distance is sent in thousandths as a long. For example, 123.456 m is
+            // reported as 123456. scoreReported keeps a late sign-in from reporting twice.
+            Leaderboards.ReportScore(LEADERBOARD_ID, (long)(travelledDistanceLastRound * 1000), true);
             scoreReported = true;
         }
 
@@ -840,7 +846,7 @@ public class GameOverScreen : MonoBehaviour
         }
 
         var time = GameData.TimeToNextPresent();
-        presentNextRewardText.text = time.Minutes > 0 ? Translation.Format("gameoverscreen.tillnextpresent", time.Hours, time.Minutes) : "READY!";
+        presentNextRewardText.text = time > TimeSpan.Zero ? Translation.Format("gameoverscreen.tillnextpresent", time.Hours, time.Minutes) : "READY!";
 
         shareMenuRoot = transform.Find("ShareMenu/Dialog/Options");
         var replayKitShare = shareMenuRoot.Find("ReplayKit").gameObject;

@@ -44,6 +44,22 @@ public static class Gamepad
 			EventSystem.current.SetSelectedGameObject(button.gameObject);
 	}
 
+	/// <summary>
+	/// Left and right move between the shown buttons, in this order.
+	/// </summary>
+	public static void LinkButtonsHorizontally(UnityEngine.UI.Button[] buttons)
+	{
+		UnityEngine.UI.Button[] shown = System.Array.FindAll(buttons, b => b.gameObject.activeInHierarchy);
+		for (int i = 0; i < shown.Length; i++)
+		{
+			UnityEngine.UI.Navigation navigation = shown[i].navigation;
+			navigation.mode = UnityEngine.UI.Navigation.Mode.Explicit;
+			navigation.selectOnLeft = i > 0 ? shown[i - 1] : null;
+			navigation.selectOnRight = i < shown.Length - 1 ? shown[i + 1] : null;
+			shown[i].navigation = navigation;
+		}
+	}
+
 	public static GameObject GetCurrentlySelected()
 	{
 		return EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;

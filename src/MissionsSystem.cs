@@ -151,7 +151,6 @@ public static class MissionsSystem
 			Current.progress.Add(0f);
 		}
 		Current.assigned = DateTime.UtcNow.Ticks;
-		Raise(onChangedMissionsConfig);
 		Raise(onProcess);
 	}
 
@@ -160,7 +159,7 @@ public static class MissionsSystem
 		Current.active.Clear();
 		Current.progress.Clear();
 		Current.pendingCompletes.Clear();
-		Raise(onChangedMissionsConfig);
+		Raise(onProcess);
 	}
 
 	/// <summary>

@@ -24,6 +24,11 @@ public class Vehicle : MonoBehaviour
 	public static event Action onVehicleCliffed;
 
 	public bool crashed;
+
+	/// <summary>
+	/// This run replays a recorded one.
+	/// </summary>
+	public bool bGhost;
 	public Rigidbody rBody;
 	public VehicleAbilityManager abilityManager;
 

@@ -51,6 +51,7 @@ public static partial class Play
 		BuildStartScreen();
 		BuildHomeScreen();
 		BuildDraranorScreen();
+		BuildGameOverScreen();
 		Make("Canvas/PrizeScreen/Icon", typeof(Image));
 		Make("Canvas/PrizeScreen/Name", typeof(Text));
 		Make("Canvas/PrizeScreen/Done", typeof(Button));
@@ -140,6 +141,44 @@ public static partial class Play
 		Make(root + "/Dialog/Mission");
 		Make(root + "/Dialog/Options/Option", typeof(Button));
 		Make(root).SetActive(false);
+	}
+
+	static void BuildGameOverScreen()
+	{
+		const string root = "Canvas/GameOverScreen";
+		Make(root + "/Distances/Last", typeof(Text));
+		Make(root + "/Distances/Best", typeof(Text));
+		Make(root + "/Distances/BestDistanceReward");
+		string[] row = { "Leaderboard", "Share", "Replay", "GhostChallenge", "Restart" };
+		for (int i = 0; i < row.Length; i++)
+			Make(root + "/BottomRowButtons/" + row[i], typeof(Button)).transform.localPosition = new Vector3(-400 + i * 200, -400, 0);
+		foreach (string image in new[] { "GPGLeaderboard", "GPGSignIn", "Image" })
+			Make(root + "/BottomRowButtons/Leaderboard/" + image);
+		Make(root + "/Fader");
+		Make(root + "/Present/Text", typeof(Text));
+		BuildDialog(root + "/PopupOfferDialog");
+		BuildDialog(root + "/MissionCompletePopup");
+		Make(root + "/ReviveDialog/Dialog/Timer", typeof(Text));
+		BuildDialog(root + "/ReviveDialog");
+		Popup(root + "/RetryGhostPopup", "No", "Retry");
+		Make(root + "/TransactionStatus/Text", typeof(Text));
+		Make(root + "/TransactionStatus").SetActive(false);
+		foreach (string text in new[] { "Name", "Description", "Reward" })
+			Make(root + "/Missions/Item/" + text, typeof(Text));
+		Make(root + "/Missions/Item/Progress", typeof(Image));
+		Make(root + "/Missions/Item/Icon", typeof(Image));
+		Make(root + "/Missions/Item/Complete");
+		Make(root + "/Missions/Item", typeof(MissionStub));
+		Make(root + "/Missions/Note/Text", typeof(Text));
+		var share = Popup(root + "/ShareMenu", "ReplayKit", "ToLeaderboards", "ShareReplay");
+		Make(root + "/ShareMenu/Dialog/Close", typeof(Button)).GetComponent<Button>().onClick.AddListener(share.Dismiss);
+		Make(root + "/ShareFeedback/Dialog/Text", typeof(Text));
+		Popup(root + "/ShareFeedback");
+		var screen = Make(root, typeof(CanvasGroup), typeof(Animator), typeof(GameOverScreen));
+		EngineHost.AddClip(screen.GetComponent<Animator>(), "FadeIn", 0.5f, "onFadeInOver");
+		var gameOver = screen.GetComponent<GameOverScreen>();
+		gameOver.buttonScaleInCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+		gameOver.buttonScaleOutCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 	}
 
 	static void BuildHomeScreen()
