@@ -68,7 +68,8 @@ public static class BrakesOffers
 				GameData.AddPurchase(product);
 				GameData.Save();
 			}
-			showFeedback(Translation.Get(state == StoreManager.SKPaymentTransactionState.Purchased ? "iap.purchasesuccessful" : "iap.transactionfailed"), true);
+			showFeedback(Translation.Get(state == StoreManager.SKPaymentTransactionState.Purchased ? "iap.purchasesuccessful"
+				: state == StoreManager.SKPaymentTransactionState.Deferred ? "iap.transactiondeferred" : "iap.transactionfailed"), true);
 			enableInteraction(true);
 			popupRewardOfferQueued = false;
 		};
