@@ -13,5 +13,6 @@ public static class BrakesGlobal
 		GameObject global = new GameObject("Global");
 		Object.DontDestroyOnLoad(global);
 		global.AddComponent<Global>();
+		DraranorCompassWrapper.Setup();
 	}
 }

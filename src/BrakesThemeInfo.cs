@@ -6,4 +6,6 @@ using UnityEngine;
 public class BrakesThemeInfo : ThemeInfo
 {
 	public string themeUIname;
+	public Sprite themeIcon;
+	public Color themeIconBGColor = Color.white;
 }

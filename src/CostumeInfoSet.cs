@@ -20,6 +20,14 @@ public class CostumeInfoSet : ScriptableObject
 
 	public CostumeItemInfo[] data;
 
+	/// <summary>
+	/// The index of the costume with this product id, or -1.
+	/// </summary>
+	public int GetIndex(string id)
+	{
+		return Array.FindIndex(data, c => c.GetId() == id);
+	}
+
 	public CostumeItemInfo GetData(int dataIndex)
 	{
 		return data[dataIndex];

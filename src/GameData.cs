@@ -30,6 +30,7 @@ public static class GameData
 		public List<int> vehiclesUnlocked = new List<int>();
 		public List<int> costumesUnlocked = new List<int>();
 		public int vehicle;
+		public int trial = -1;
 		public int driver;
 		public int[] costume = { 0, 1 };
 		public int armor, shields, lmgs, rockets;
@@ -102,6 +103,7 @@ public static class GameData
 		save.distanceTotal += distance;
 		save.distanceMax = Mathf.Max(save.distanceMax, distance);
 		save.coins += coinsCollected * (HasCoinDoubler() ? 2 : 1);
+		DraranorCompass.ApplySessionStats();
 	}
 
 	/// <summary>
@@ -256,13 +258,29 @@ public static class GameData
 	public static bool GetVehicleAvailable(int index)
 	{
 		VehicleInfo vehicle = VehicleInfoSet.instance.data[index];
-		return index == 0 || save.vehiclesUnlocked.Contains(index) || HasPurchased(vehicle.id)
+		return index == 0 || index == save.trial || save.vehiclesUnlocked.Contains(index) || HasPurchased(vehicle.id)
 			|| Array.IndexOf(VehicleInfoSet.instance.GetThemeLocationVehicles(vehicle.set), vehicle) == 0 && LocationReached(vehicle.set);
 	}
 
 	/// <summary>
 	/// Owned: the drivers' own two, one unlocked or bought, or the free one of a location reached.
 	/// </summary>
+	/// <summary>
+	/// Listed in the garage: owned, or of a location reached.
+	/// </summary>
+	public static bool GetVehicleUnlocked(int index)
+	{
+		return GetVehicleAvailable(index) || LocationReached(VehicleInfoSet.instance.data[index].set);
+	}
+
+	/// <summary>
+	/// Ends a vehicle on trial.
+	/// </summary>
+	public static void CancelTrial()
+	{
+		save.trial = -1;
+	}
+
 	public static bool GetCostumeAvailable(int index)
 	{
 		CostumeItemInfo costume = CostumeInfoSet.instance.data[index];

@@ -17,6 +17,11 @@ public class GameManager : MonoBehaviour
 	public static event Action<bool> onApplicationPause;
 
 	/// <summary>
+	/// Raised when a run starts.
+	/// </summary>
+	public static Action onGameStarted;
+
+	/// <summary>
 	/// Set when the server requires a newer version of the app.
 	/// </summary>
 	public static bool gameVersionLocked;
@@ -44,6 +49,7 @@ public class GameManager : MonoBehaviour
 
 	public Vehicle playerVehicle;
 	public WorldMap worldMap;
+	public GarageManager garage;
 	public Light mainLight;
 
 	/// <summary>
@@ -149,6 +155,35 @@ public class GameManager : MonoBehaviour
 		reviving = false;
 		running = true;
 		totalRuns++;
+		if (onGameStarted != null)
+			onGameStarted();
+	}
+
+	/// <summary>
+	/// Opens the garage on its vehicles; showEquipped focuses the equipped one. Without quick the
+	/// garage fades in from black.
+	/// </summary>
+	public void LoadVehicleSelectionScene(bool quick, bool showEquipped)
+	{
+		GarageManager.state = GarageManager.State.Vehicles;
+		if (showEquipped)
+			VehicleGarage.showThisVehicle = GameData.GetVehicle();
+		OpenGarage(quick);
+	}
+
+	public void LoadCostumeSelectionScene(bool quick)
+	{
+		GarageManager.state = GarageManager.State.Costumes;
+		OpenGarage(quick);
+	}
+
+	void OpenGarage(bool quick)
+	{
+		HUDManager.instance.GoToScreen(HUDManager.Screen.None);
+		if (!quick)
+			Fader.instance.SetFadeLevel(1f);
+		garage.gameObject.SetActive(true);
+		garage.UpdateCoins();
 	}
 
 	/// <summary>

@@ -344,9 +344,8 @@ public class VehicleGarage : MonoBehaviour
 
         // Change bookmar state
         for (int i = 0; i < bookmarkTabs.Count; ++i) {
-            // Compares the tab position with the set number, so this lines up only while sets are
-            // numbered 0, 1, 2… without gaps.
-            if (i == SelectedVehicle.set) {
+            // The tab of the selected vehicle's set is lit.
+            if (bookmarkTabs[i].index == SelectedVehicle.set) {
                 bookmarkTabs[i].animator.SetBool("Active", true);
                 // Play forces the pose at once instead of waiting for the animator transition.
                 bookmarkTabs[i].animator.Play("Active");

@@ -9,6 +9,11 @@ public class VehicleInfo : ScriptableObject
 	public string id;
 	public string label;
 	public int set;
+
+	/// <summary>
+	/// Shown in the garage even before it is owned.
+	/// </summary>
+	public bool active = true;
 	public bool special;
 	public Vehicle.Ability specialAbility = Vehicle.Ability.None;
 

@@ -13,12 +13,20 @@ public class VehicleInfoSet : ScriptableObject
 		get
 		{
 			if (loaded == null)
-				loaded = Resources.Load<VehicleInfoSet>(Global.ResourceRoot + "/VehicleInfoSet");
+				loaded = Resources.Load<VehicleInfoSet>(Global.ResourceRoot + "/VehicleSet");
 			return loaded;
 		}
 	}
 
 	public VehicleInfo[] data;
+
+	/// <summary>
+	/// The index of the vehicle with this product id, or -1.
+	/// </summary>
+	public int GetIndex(string id)
+	{
+		return Array.FindIndex(data, v => v.id == id);
+	}
 
 	public VehicleInfo GetData(int dataIndex)
 	{

@@ -87,6 +87,7 @@ public static partial class Play
 		BuildPackScreen();
 		BuildWorldMap();
 		game.worldMap = EngineHost.Find("Canvas/WorldMap").GetComponent<WorldMap>();
+		game.garage = BuildGarage();
 		Make("GoogleAnalytics", typeof(GoogleAnalyticsV4));
 	}
 
@@ -179,6 +180,54 @@ public static partial class Play
 		var gameOver = screen.GetComponent<GameOverScreen>();
 		gameOver.buttonScaleInCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 		gameOver.buttonScaleOutCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+	}
+
+	/// <summary>
+	/// The garage panel over the HUD, the rack its vehicles turn on, and the front end's camera.
+	/// </summary>
+	static GarageManager BuildGarage()
+	{
+		Make("Cutscene/FrontendCamera", typeof(Camera));
+		Make("Cutscene", typeof(Cutscene)).GetComponent<Cutscene>().frontendCamera = EngineHost.Find("Cutscene/FrontendCamera");
+		Make("GarageRack/CameraRig/Camera", typeof(Camera));
+		var rack = Make("GarageRack", typeof(ItemPreviewRack)).GetComponent<ItemPreviewRack>();
+		rack.cameraRig = rack.transform.Find("CameraRig");
+		rack.cameraRig.position = new Vector3(0f, 1f, -10f);
+		rack.itemEdgeOffset = 2f;
+		rack.positionalElasticity = 0.1f;
+		rack.adjacentItemScaleCurve = AnimationCurve.Linear(0f, 1f, 1f, 0.6f);
+
+		const string root = "Canvas/GaragePanel";
+		foreach (string screen in new[] { "Home", "Vehicles", "Costumes" })
+			Make(root + "/Main/Screens/" + screen, typeof(Button));
+		Make(root + "/Main/Coins/Text", typeof(Text));
+		const string vehicles = root + "/VehicleGarage";
+		Make(vehicles + "/Actions/Equip", typeof(Button));
+		Make(vehicles + "/Actions/Play", typeof(Button));
+		Make(vehicles + "/Item/Text", typeof(Text));
+		Make(vehicles + "/Item/Icon", typeof(Image));
+		Make(vehicles + "/Inspection/Inspect", typeof(Button));
+		Make(vehicles + "/Inspection/Back", typeof(Button)).SetActive(false);
+		Make(vehicles + "/Bookmarks/Tab/BG/Icon", typeof(Image));
+		Make(vehicles + "/Bookmarks/Tab/BG/Text", typeof(Text));
+		Make(vehicles + "/Bookmarks/Tab/BG", typeof(Image));
+		var tab = Make(vehicles + "/Bookmarks/Tab", typeof(Button), typeof(Animator));
+		tab.SetActive(false);
+		var garage = Make(vehicles, typeof(VehicleGarage)).GetComponent<VehicleGarage>();
+		garage.dragInput = Make(vehicles + "/Drag", typeof(SnapListController)).GetComponent<SnapListController>();
+		garage.previewRack = rack;
+		garage.cameraRig = rack.cameraRig.gameObject;
+		garage.bookmarkRootObj = EngineHost.Find(vehicles + "/Bookmarks").transform;
+		garage.bookmarkTabObj = tab.GetComponent<Button>();
+		garage.scrollFocus = Make(vehicles + "/Bookmarks", typeof(ScrollRect), typeof(ScrollItemFocus)).GetComponent<ScrollItemFocus>();
+		Make(root + "/CostumeGarage/Panel/Text", typeof(Text));
+		var manager = Make(root, typeof(GarageManager)).GetComponent<GarageManager>();
+		manager.vehicleGarage = garage;
+		manager.costumeGarage = Make(root + "/CostumeGarage", typeof(CostumeGarage)).GetComponent<CostumeGarage>();
+		manager.extraSetIcon = Resources.Load<Sprite>("Icons/ExtraSet");
+		manager.extraSetColor = Color.gray;
+		manager.gameObject.SetActive(false);
+		return manager;
 	}
 
 	static void BuildHomeScreen()
