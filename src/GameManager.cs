@@ -182,7 +182,10 @@ public class GameManager : MonoBehaviour
 		HUDManager.instance.GoToScreen(HUDManager.Screen.None);
 		if (!quick)
 			Fader.instance.SetFadeLevel(1f);
-		garage.gameObject.SetActive(true);
+		if (garage.gameObject.activeSelf)
+			garage.SetState((int)GarageManager.state);
+		else
+			garage.gameObject.SetActive(true);
 		garage.UpdateCoins();
 	}
 
