@@ -2,13 +2,18 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The costume page: the equipped costume, and links that name a costume by its product id.
+/// The costume page: the equipped costume; a link naming a costume by its product id opens the
+/// garage's costumes.
 /// </summary>
 public class CostumeScreen : MonoBehaviour
 {
 	public static void RegisterDeeplinkHandlers()
 	{
-		DeepLinks.RegisterHandler("costume", id => Debug.Log("Deep link to costume " + id));
+		DeepLinks.RegisterHandler("costume", id =>
+		{
+			if (CostumeInfoSet.instance.GetIndex(id) >= 0)
+				GameManager.instance.LoadCostumeSelectionScene(false);
+		});
 	}
 
 	public void RefreshData()

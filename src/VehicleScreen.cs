@@ -2,13 +2,21 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The vehicle page: the equipped vehicle, and links that name a vehicle by its product id.
+/// The vehicle page: the equipped vehicle; a link naming a vehicle by its product id opens the
+/// garage on it.
 /// </summary>
 public class VehicleScreen : MonoBehaviour
 {
 	public static void RegisterDeeplinkHandlers()
 	{
-		DeepLinks.RegisterHandler("vehicle", id => Debug.Log("Deep link to vehicle " + id));
+		DeepLinks.RegisterHandler("vehicle", id =>
+		{
+			int index = VehicleInfoSet.instance.GetIndex(id);
+			if (index < 0)
+				return;
+			VehicleGarage.showThisVehicle = index;
+			GameManager.instance.LoadVehicleSelectionScene(false, false);
+		});
 	}
 
 	public void RefreshData()

@@ -77,7 +77,18 @@ namespace UnityEngine
                 c.awoken = true;
                 Call(c, "Awake", null);
             }
-            if (c is Behaviour b && b.enabled && !c.destroyed && c.gameObject.activeInHierarchy) Call(c, "OnEnable", null);
+            if (c is Behaviour b && b.enabled && !b.live && !c.destroyed && c.gameObject.activeInHierarchy)
+            {
+                b.live = true;
+                Call(c, "OnEnable", null);
+            }
+        }
+
+        internal static void Disable(Behaviour b)
+        {
+            if (!b.live) return;
+            b.live = false;
+            Call(b, "OnDisable", null);
         }
 
         internal static void Deactivate(GameObject go)
@@ -86,7 +97,7 @@ namespace UnityEngine
             foreach (var c in go.components.ToArray())
             {
                 if (c is MonoBehaviour mb) mb.StopAllCoroutines();
-                if (c.awoken && c is Behaviour b && b.enabled) Call(c, "OnDisable", null);
+                if (c is Behaviour b) Disable(b);
             }
         }
 
@@ -113,7 +124,7 @@ namespace UnityEngine
             else if (obj is Component c)
             {
                 if (c is Transform) { DestroyNow(c.gameObject); return; }
-                if (c.awoken && c is Behaviour b && b.enabled && c.gameObject.activeInHierarchy) Call(c, "OnDisable", null);
+                if (c is Behaviour b) Disable(b);
                 if (c is MonoBehaviour mb) mb.StopAllCoroutines();
                 Finish(c);
                 c.gameObject.components.Remove(c);

@@ -349,6 +349,8 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         internal bool enabledValue = true;
+        // OnEnable was called and OnDisable not since, so each comes once per change, as in Unity.
+        internal bool live;
         public bool enabled
         {
             get { return enabledValue; }
@@ -357,7 +359,8 @@ namespace UnityEngine
                 if (value == enabledValue) return;
                 enabledValue = value;
                 if (!awoken || gameObject == null || !gameObject.activeInHierarchy) return;
-                EngineHost.Call(this, value ? "OnEnable" : "OnDisable", null);
+                if (value) EngineHost.Wake(this);
+                else EngineHost.Disable(this);
             }
         }
         public bool isActiveAndEnabled { get { return enabledValue && awoken && gameObject.activeInHierarchy; } }

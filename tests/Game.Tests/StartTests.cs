@@ -98,10 +98,8 @@ public class StartTests : GameTest
 	{
 		Boot();
 		NativeDeepLinks.Open("failybrakes://challenge/replay42");
-		NativeDeepLinks.Open("failybrakes://vehicle/fb.vehicle.buggy");
 		EngineHost.Frame();
 		Assert.Equal("replay42", Find<ChallengeScreen>("Canvas/StartScreen/Challenge").replayId);
-		Assert.True(Logged("Deep link to vehicle fb.vehicle.buggy"));
 
 		EngineHost.Tap();
 		EngineHost.Seconds(0.5f);
@@ -109,6 +107,10 @@ public class StartTests : GameTest
 		Click("Canvas/StartScreen/Challenge/Panel/Close");
 		EngineHost.Tap();
 		Assert.False(Shown("Canvas/StartScreen/Splash"));
+
+		NativeDeepLinks.Open("failybrakes://vehicle/fb.vehicle.pickup");
+		EngineHost.Seconds(1f);
+		Assert.Equal("Pickup", TextAt("Canvas/GaragePanel/VehicleGarage/Item/Text"));
 	}
 
 	[Fact]
