@@ -360,11 +360,19 @@ public static partial class Play
 		Make(root + "/Panel/Name", typeof(Text));
 		Make(root + "/Panel/Options/Equip", typeof(Button));
 		Make(root + "/Panel/Options/Done", typeof(Button));
-		var pop = Make(root + "/Panel", typeof(TweenScale)).GetComponent<TweenScale>();
+		PopIn(root + "/Panel");
+		Make(root).SetActive(false);
+	}
+
+	/// <summary>
+	/// A panel that scales up from nothing each time it is shown.
+	/// </summary>
+	static void PopIn(string path)
+	{
+		var pop = Make(path, typeof(TweenScale)).GetComponent<TweenScale>();
 		pop.from = Vector3.zero;
 		pop.duration = 0.2f;
 		pop.playOnAwake = true;
-		Make(root).SetActive(false);
 	}
 
 	static void BuildLocationMenu(string root)
@@ -419,10 +427,7 @@ public static partial class Play
 			Make(item + "/Icon/Count/Text", typeof(Text));
 		}
 		Make(popup + "/Panel/Done", typeof(Button));
-		var pop = Make(popup + "/Panel", typeof(TweenScale)).GetComponent<TweenScale>();
-		pop.from = Vector3.zero;
-		pop.duration = 0.2f;
-		pop.playOnAwake = true;
+		PopIn(popup + "/Panel");
 		var dim = Make(popup + "/Dimmer", typeof(Image), typeof(TweenColor)).GetComponent<TweenColor>();
 		dim.from = Color.clear;
 		dim.to = new Color(0f, 0f, 0f, 0.5f);
