@@ -1,6 +1,7 @@
 // The start: stands for the Unity player. It registers the scenes (the objects a scene holds, their
 // components and the inspector fields the code reads), loads scene 0 and runs the commands given as
-// arguments or on standard input: frames N, tap, click PATH, key BACK, crash, screen NAME, show.
+// arguments or on standard input: frames N, tap, click PATH, key BACK, link URL, pause, resume, crash,
+// screen NAME, show.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -39,18 +40,23 @@ public static partial class Play
 		while (queue.Count > 0)
 		{
 			string command = queue.Dequeue();
-			output.WriteLine("> " + command + (command == "frames" || command == "click" || command == "key" || command == "screen" ? " " + queue.Peek() : ""));
+			output.WriteLine("> " + command + (withArgument.Contains(command) ? " " + queue.Peek() : ""));
 			switch (command)
 			{
 				case "frames": EngineHost.Frames(int.Parse(queue.Dequeue())); break;
 				case "tap": EngineHost.Tap(); break;
 				case "click": output.WriteLine(Click(queue.Dequeue()) ? "clicked" : "not clickable"); EngineHost.Frame(); break;
 				case "key": Key(queue.Dequeue()); break;
+				case "link": NativeDeepLinks.Open(queue.Dequeue()); EngineHost.Frame(); break;
+				case "pause": EngineHost.ApplicationPause(true); EngineHost.Frame(); break;
+				case "resume": EngineHost.ApplicationPause(false); EngineHost.Frame(); break;
 				case "show": Show(output); break;
 				default: RunGameCommand(command, queue, output); break;
 			}
 		}
 	}
+
+	static readonly string[] withArgument = { "frames", "click", "key", "link", "screen" };
 
 	static partial void RunGameCommand(string command, Queue<string> queue, TextWriter output);
 
@@ -70,8 +76,29 @@ public static partial class Play
 	/// </summary>
 	public static bool Click(string path)
 	{
-		GameObject go = EngineHost.Find(path);
+		GameObject go = Find(path);
 		return go != null && EngineHost.Click(go.GetComponent<Button>());
+	}
+
+	/// <summary>
+	/// Finds the active object at path. A name may end in #N for the N-th active object of that name
+	/// among its siblings (from 1); without it, the first.
+	/// </summary>
+	public static GameObject Find(string path)
+	{
+		IEnumerable<Transform> level = GameObject.FindObjectsOfType<Transform>().Where(t => t.parent == null);
+		Transform found = null;
+		foreach (string part in path.Split('/'))
+		{
+			int mark = part.LastIndexOf('#');
+			string name = mark < 0 ? part : part.Substring(0, mark);
+			int n = mark < 0 ? 1 : int.Parse(part.Substring(mark + 1));
+			found = level.Where(t => t.name == name && t.gameObject.activeSelf).Skip(n - 1).FirstOrDefault();
+			if (found == null)
+				return null;
+			level = found.Cast<Transform>();
+		}
+		return found.gameObject;
 	}
 
 	/// <summary>
@@ -113,7 +140,9 @@ public static partial class Play
 	{
 		if (!t.gameObject.activeSelf)
 			return;
-		path = path.Length == 0 ? t.name : path + "/" + t.name;
+		var namesakes = t.parent == null ? new List<Transform> { t } : t.parent.Cast<Transform>().Where(s => s.name == t.name && s.gameObject.activeSelf).ToList();
+		string name = namesakes.Count > 1 ? t.name + "#" + (namesakes.IndexOf(t) + 1) : t.name;
+		path = path.Length == 0 ? name : path + "/" + name;
 		var text = t.GetComponent<Text>();
 		if (text != null && text.enabled && text.text.Length > 0)
 			output.WriteLine("  " + path + ": \"" + text.text.Replace("\n", "\\n") + "\"");
