@@ -62,6 +62,11 @@ public static class GameData
 		save = string.IsNullOrEmpty(json) ? new SaveData { created = DateTime.UtcNow.Ticks } : JsonUtility.FromJson<SaveData>(json);
 	}
 
+	public static DateTime GetCreationDate()
+	{
+		return new DateTime(save.created, DateTimeKind.Utc);
+	}
+
 	public static void Save(bool toCloud = false)
 	{
 		PlayerPrefs.SetString(SaveKey, JsonUtility.ToJson(save));

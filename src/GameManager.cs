@@ -232,12 +232,15 @@ public class GameManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The app going to the background pauses a run; coming back resumes it.
+	/// The app going to the background sends the batched analytics and pauses a run; coming back
+	/// resumes it.
 	/// </summary>
 	void OnApplicationPause(bool pauseStatus)
 	{
 		if (onApplicationPause != null)
 			onApplicationPause(pauseStatus);
+		if (pauseStatus)
+			Analytics.Flush();
 
 		if (!running || playerVehicle.crashed || paused == pauseStatus)
 			return;

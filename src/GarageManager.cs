@@ -121,6 +121,7 @@ public class GarageManager : MonoBehaviour
         Fader.instance.FadeIn(0.15f, true);
 
         HUDManager.instance.GoToScreen(HUDManager.Screen.Start);
+        gameObject.SetActive(false);
     }
 
     public void ShowCommonUI(bool show) {

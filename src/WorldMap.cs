@@ -1067,7 +1067,7 @@ public class WorldMap : MonoBehaviour
 	{
 		get
 		{
-			var inSomeOtherUi = locationMenu.gameObject.activeSelf || PopupDialog.anInstanceIsActive || transitioning || state == State.TransitionLocked;
+			var inSomeOtherUi = !active || locationMenu.gameObject.activeSelf || PopupDialog.anInstanceIsActive || transitioning || state == State.TransitionLocked;
 			return !inSomeOtherUi;
 		}
 	}

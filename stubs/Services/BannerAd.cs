@@ -4,5 +4,5 @@ using UnityEngine;
 public static class BannerAd
 {
     public static void ShowBanner() { Debug.Log("Ads: no banner available"); }
-    public static void RemoveBanner() { }
+    public static void RemoveBanner() { Debug.Log("Ads: banner removed"); }
 }

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -42,6 +43,16 @@ public abstract class GameTest : EngineTest
 		EngineHost.Tap();
 		EngineHost.Seconds(0.5f);
 		Assert.Equal(HUDManager.Screen.Home, HUDManager.instance.GetCurrentScreen());
+	}
+
+	/// <summary>
+	/// Runs Play's commands, as a player gives them, and returns what they printed.
+	/// </summary>
+	protected static string Run(params string[] commands)
+	{
+		var output = new StringWriter();
+		Play.Run(commands, output);
+		return output.ToString();
 	}
 
 	protected static bool Click(string path)

@@ -49,7 +49,12 @@ public class GarageTests : GameTest
 		Click(Panel + "/Main/Screens/Home");
 		Assert.Equal(HUDManager.Screen.Start, HUDManager.instance.GetCurrentScreen());
 		Assert.True(Shown("Cutscene/FrontendCamera"));
-		Assert.False(Shown(Panel + "/CostumeGarage"));
+		Assert.False(Shown(Panel));
+		Assert.True(Logged("Ads: banner removed"));
+
+		NativeDeepLinks.Open("failybrakes://vehicle/fb.vehicle.pickup");
+		EngineHost.Frame();
+		Assert.Equal("Pickup", TextAt(Vehicles + "/Item/Text"));
 		NoErrors();
 	}
 

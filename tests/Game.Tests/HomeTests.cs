@@ -287,4 +287,18 @@ public class HomeTests : GameTest
 		Assert.True(Shown(badge + "/Prize"));
 		Assert.False(Shown(badge + "/Counter"));
 	}
+
+	[Fact]
+	public void PathsNameTheNthOfSeveralNamesakesAsShowPrintsThem()
+	{
+		BootToHome();
+		EngineHost.Seconds(3f);
+		const string pins = Map + "/Area/Viewport/Content/LocationPins/";
+		Run("click", Menu + "/Dimmer", "frames", "60");
+		Assert.Contains(pins + "Icon#5 [button]", Run("show"));
+
+		Run("click", pins + "Icon#2", "frames", "60");
+		Assert.Equal("Dusty Canyon", TextAt(Menu + "/Postcard/Name/Value"));
+		Assert.Contains("not clickable", Run("click", pins + "Icon#6"));
+	}
 }

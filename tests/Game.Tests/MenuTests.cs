@@ -242,6 +242,24 @@ public class MenuTests : GameTest
 	}
 
 	[Fact]
+	public void BackOnAPackClosesOnlyThePackAndBackAtTheMapsRootLeavesForTheOS()
+	{
+		OpenMenu(0);
+		Click(Options + "/Pack");
+		Play.Key("BACK");
+		Assert.False(Shown("Canvas/PackScreen"));
+		Assert.False(Logged("android.intent.category.HOME"));
+
+		EngineHost.Seconds(4f);
+		Play.Key("BACK");
+		EngineHost.Seconds(1f);
+		Assert.False(Shown(Menu));
+		Assert.False(Logged("android.intent.category.HOME"));
+		Play.Key("BACK");
+		Assert.True(Logged("android.intent.category.HOME"));
+	}
+
+	[Fact]
 	public void APackWithEverythingOwnedSaysSo()
 	{
 		GameData.Load();

@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -35,6 +37,26 @@ public class StartTests : GameTest
 		Assert.True(Global.instance != null);
 		Assert.Equal(HUDManager.Screen.Start, HUDManager.instance.GetCurrentScreen());
 		NoErrors();
+	}
+
+	[Fact]
+	public void EachLaunchSendsTheSavesStartupStatsOnceTheGameSceneHasLoaded()
+	{
+		GameData.Load();
+		GameData.AddPresentCoins(1234);
+		GameData.AddDistanceFromReward(2500);
+		GameData.SetCostumeUnlocked(9);
+		GameData.Save();
+		string created = "\"created\":" + DateTime.UtcNow.AddDays(-20).Ticks;
+		PlayerPrefs.SetString("gamedata", Regex.Replace(PlayerPrefs.GetString("gamedata"), "\"created\":[^,]+", created));
+		Boot();
+		Assert.Equal("UnityAnalytics Startup {saveAgeInWeeks=2, coinsInBank=1234, mapDistance=2500, costumesOwned%=50, vehiclesOwned%=27, " +
+			"iapAnything=False, adsPurchased=False, coinDoublerPurchased=False, distanceDoublerPurchased=False, failyMileClubPurchased=None}",
+			AnalyticsLog.events.Single(e => e.StartsWith("UnityAnalytics Startup")));
+
+		GameManager.instance.Restart(true, true);
+		EngineHost.Seconds(1f);
+		Assert.Single(AnalyticsLog.events, e => e.StartsWith("UnityAnalytics Startup"));
 	}
 
 	[Fact]
@@ -108,9 +130,11 @@ public class StartTests : GameTest
 		EngineHost.Tap();
 		Assert.False(Shown("Canvas/StartScreen/Splash"));
 
-		NativeDeepLinks.Open("failybrakes://vehicle/fb.vehicle.pickup");
-		EngineHost.Seconds(1f);
-		Assert.Equal("Pickup", TextAt("Canvas/GaragePanel/VehicleGarage/Item/Text"));
+		Run("link", "other://vehicle/fb.vehicle.pickup", "link", "failybrakes://nothing/x");
+		Assert.True(Logged("No handler for deep link failybrakes://nothing/x"));
+		Assert.Equal(HUDManager.Screen.Start, HUDManager.instance.GetCurrentScreen());
+		string shown = Run("link", "failybrakes://vehicle/fb.vehicle.pickup", "frames", "50", "show");
+		Assert.Contains("Canvas/GaragePanel/VehicleGarage/Item/Text: \"Pickup\"", shown);
 	}
 
 	[Fact]
@@ -169,16 +193,15 @@ public class StartTests : GameTest
 	public void AppPauseDuringARunShowsThePauseScreen()
 	{
 		BootToHome();
-		EngineHost.ApplicationPause(true);
+		Run("pause");
 		Assert.Equal(HUDManager.Screen.Home, HUDManager.instance.GetCurrentScreen());
-		EngineHost.ApplicationPause(false);
+		Run("resume");
 
-		HUDManager.instance.GoToScreen(HUDManager.Screen.Game);
-		GameManager.instance.StartGameIntro();
-		EngineHost.ApplicationPause(true);
+		GameManager.TriggerGameStart();
+		Run("pause", "frames", "10");
 		Assert.Equal(HUDManager.Screen.Pause, HUDManager.instance.GetCurrentScreen());
-		Assert.True(GameManager.instance.paused);
-		EngineHost.ApplicationPause(false);
+		Assert.Equal(0f, Time.timeScale);
+		Run("resume");
 		Assert.Equal(HUDManager.Screen.Game, HUDManager.instance.GetCurrentScreen());
 	}
 
