@@ -57,6 +57,16 @@ public class GameManager : MonoBehaviour
 	/// </summary>
 	public float bestDistanceAtStart;
 
+	/// <summary>
+	/// Where the player's vehicle stood when this run started.
+	/// </summary>
+	public Vector3 startPos;
+
+	/// <summary>
+	/// The distance the run had at its start: none, or what a revive goes on from.
+	/// </summary>
+	float startDistance;
+
 	public bool paused;
 	public bool screenshotMode;
 
@@ -150,6 +160,8 @@ public class GameManager : MonoBehaviour
 		BrakesReplayManager.StartRun();
 		playerVehicle.bGhost = BrakesReplayManager.PlayingReplay();
 		bestDistanceAtStart = GameData.GetTravelledDistanceMax();
+		startPos = playerVehicle.transform.position;
+		startDistance = reviving ? GameData.travelledDistance : 0f;
 		CommonScreen.instance.distanceLabel.enabled = true;
 		gameOver = false;
 		reviving = false;
@@ -157,6 +169,19 @@ public class GameManager : MonoBehaviour
 		totalRuns++;
 		if (onGameStarted != null)
 			onGameStarted();
+	}
+
+	/// <summary>
+	/// While the run is on, its distance follows the vehicle's way from the start, and never goes
+	/// down.
+	/// </summary>
+	void Update()
+	{
+		if (!running || playerVehicle.crashed)
+			return;
+
+		GameData.travelledDistance = Mathf.Max(GameData.travelledDistance, startDistance + Vector3.Distance(startPos, playerVehicle.transform.position));
+		CommonScreen.instance.distanceLabel.text = GameData.travelledDistance.ToString("F0");
 	}
 
 	/// <summary>

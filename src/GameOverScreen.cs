@@ -300,15 +300,18 @@ public class GameOverScreen : MonoBehaviour
         // for a new best.
         bestDistanceReward.SetActive(false);
         GameManager.gameOver = true;
-        // Each showing waits for its own restart, and its fade-in turns interaction back on at the
-        // end (onFadeInOver switched the animator off).
+        // Each showing is its own run's: it waits for its own restart, and its fade-in turns
+        // interaction back on at the end (onFadeInOver switched the animator off).
         finishedOnScreen = false;
         fadeInAnimator.enabled = true;
+        state = State.None;
+        scoreReported = bestDistanceAwarded = false;
+        replayShareURL = null;
         StartCoroutine(UpdateState());
     }
 
     /// <summary>
-    /// The 20-coin bonus is paid at most once per screen instance, guarded by bestDistanceAwarded.
+    /// The 20-coin bonus is paid at most once per run, guarded by bestDistanceAwarded.
     /// With no best recorded at the start of the run, the best label is hidden.
     /// </summary>
     void CalculateBestScore()
@@ -316,6 +319,7 @@ public class GameOverScreen : MonoBehaviour
         bestDistanceReward.SetActive(false);
         if (GameManager.instance.bestDistanceAtStart > 0)
         {
+            bestDistanceLabel.gameObject.SetActive(true);
             bestDistanceLabel.text = Translation.Format("gameoverscreen.best", GameData.GetTravelledDistanceMax().ToString("F0"));
             if (GameData.GetTravelledDistanceMax() > GameManager.instance.bestDistanceAtStart && !bestDistanceAwarded)
             {
@@ -581,8 +585,8 @@ public class GameOverScreen : MonoBehaviour
         distanceLabel.text = GameData.travelledDistance.ToString("F0");
         bestDistanceLabel.text = Translation.Format("gameoverscreen.best", GameData.GetTravelledDistanceMax().ToString("F0"));
 
-		// Replay flags are captured only on the first pass, because NotifyOnGameEnd changes what
-		// the Recording, Playing and Challenging checks return on later enables.
+		// Replay flags are captured only on each run's first pass, because NotifyOnGameEnd changes
+		// what the Recording, Playing and Challenging checks return afterwards.
 		if (state == State.None)
 		{
 			wasRecordingReplay = BrakesReplayManager.RecordingReplay();
@@ -807,26 +811,22 @@ public class GameOverScreen : MonoBehaviour
     }
 
     /// <summary>
-    /// The first call does all one-time setup. Later enables only regrow the buttons and reset
-    /// gamepad focus.
+    /// The first call also does the one-time setup; every call sets up its run's showing.
     /// </summary>
     void SetupMain()
     {
-        if (hasBeenEnabled)
+        Gamepad.SetFirstButtonForNavigation(restartBtn);
+        if (!hasBeenEnabled)
         {
-            Gamepad.SetFirstButtonForNavigation(restartBtn);
-            GrowAllButtons();
-
-            return;
+            forceReviveOffer = false;
+            GameCenter_GPGSManager.SignedInEvent += OnUserSignedIn;
         }
 
         hasBeenEnabled = true;
 
-        forceReviveOffer = false;
-
         CalculateBestScore();
-
-        GameCenter_GPGSManager.SignedInEvent += OnUserSignedIn;
+        // The balance shows the coins this run's map milestones and best paid.
+        CommonScreen.instance.UpdateCoinDisplay();
         if (GameCenter_GPGSManager.UserSignedIn)
         {
             Leaderboards.ReportScore(LEADERBOARD_ID, (long)(travelledDistanceLastRound * 1000), true);
@@ -861,6 +861,8 @@ public class GameOverScreen : MonoBehaviour
         {
             if (canSubmit && !wasWatchingReplay && !BrakesReplayManager.instance.revived)
             {
+                shareReplayObj.SetActive(true);
+                shareReplayObj.GetComponent<Button>().onClick.RemoveListener(ShareReplayViaLink);
                 shareReplayObj.GetComponent<Button>().onClick.AddListener(ShareReplayViaLink);
             }
             else
@@ -881,7 +883,8 @@ public class GameOverScreen : MonoBehaviour
         if (!GameData.GetFlag(GameData.GameFlag.FirstRunComplete | GameData.GameFlag.SecondRunComplete))
         {
             Global.After(new WaitForSeconds(1f), () => {
-                HighlightElement.AddElement(restartBtn.transform);
+                if (!finishedOnScreen)
+                    HighlightElement.AddElement(restartBtn.transform);
             });
         }
     }
@@ -901,8 +904,8 @@ public class GameOverScreen : MonoBehaviour
         shareMenuPopup = transform.Find("ShareMenu").GetComponent<PopupDialog>();
         shareFeedbackPopup = transform.Find("ShareFeedback").GetComponent<PopupDialog>();
         shareFeedbackText = shareFeedbackPopup.GetComponentInChildren<Text>(true);
-        // A listener is added on every call, so this relies on EvaluateShareMenu running once per
-        // screen instance.
+        // Each run's evaluation replaces the last one's listener.
+        shareBtnObj.GetComponent<Button>().onClick.RemoveAllListeners();
         shareBtnObj.GetComponent<Button>().onClick.AddListener(() =>
         {
             AudioManager.instance.PlaySoundEffect(AudioManager.SoundType.UI_Select);

@@ -182,16 +182,21 @@ public static class MissionsSystem
 	/// </summary>
 	public static void EndRound()
 	{
+		bool completedNow = false;
 		for (int i = 0; i < Current.active.Count; i++)
 		{
 			if (Complete(i))
 				continue;
 			Current.progress[i] += RunStat(Find(Current.active[i]).stat);
 			if (Complete(i))
+			{
 				Current.pendingCompletes.Add(Current.active[i]);
+				completedNow = true;
+			}
 		}
 
-		if (Current.active.Count > 0 && GetAssignedMissionsRemaining() == 0 && !Current.rewardOwed)
+		// Only the round that finishes the set owes its reward, once.
+		if (completedNow && GetAssignedMissionsRemaining() == 0 && !Current.rewardOwed)
 		{
 			Current.rewardOwed = true;
 			Current.rankUpPending = true;

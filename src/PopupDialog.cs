@@ -10,9 +10,9 @@ public class PopupDialog : MonoBehaviour
 	static int shownCount;
 
 	/// <summary>
-	/// True while any popup is shown, so screens ignore BACK and taps behind it.
+	/// True while any popup or dynamic dialog is shown, so screens ignore BACK and taps behind it.
 	/// </summary>
-	public static bool anInstanceIsActive { get { return shownCount > 0; } }
+	public static bool anInstanceIsActive { get { return shownCount > 0 || DynamicDialog.anyShown; } }
 
 	public event Action<int> onClosed;
 

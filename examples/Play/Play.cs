@@ -1,7 +1,7 @@
 // The start: stands for the Unity player. It registers the scenes (the objects a scene holds, their
 // components and the inspector fields the code reads), loads scene 0 and runs the commands given as
-// arguments or on standard input: frames N, tap, click PATH, key BACK, link URL, pause, resume, crash,
-// screen NAME, show.
+// arguments or on standard input: frames N, tap, click PATH, key BACK, link URL, pause, resume,
+// drive METRES, crash, screen NAME, show.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -56,7 +56,7 @@ public static partial class Play
 		}
 	}
 
-	static readonly string[] withArgument = { "frames", "click", "key", "link", "screen" };
+	static readonly string[] withArgument = { "frames", "click", "key", "link", "screen", "drive" };
 
 	static partial void RunGameCommand(string command, Queue<string> queue, TextWriter output);
 

@@ -509,6 +509,9 @@ public static partial class Play
 			case "crash":
 				Crash();
 				break;
+			case "drive":
+				Drive(float.Parse(queue.Dequeue(), System.Globalization.CultureInfo.InvariantCulture));
+				break;
 			case "screen":
 				HUDManager.instance.GoToScreen((HUDManager.Screen)Enum.Parse(typeof(HUDManager.Screen), queue.Dequeue()));
 				EngineHost.Frame();
@@ -517,6 +520,23 @@ public static partial class Play
 				output.WriteLine("unknown command: " + command);
 				break;
 		}
+	}
+
+	/// <summary>
+	/// The physics engine drives the player's vehicle forward this far at a steady speed, a step each
+	/// frame, with its rigidbody's velocity set meanwhile.
+	/// </summary>
+	public static void Drive(float metres)
+	{
+		const float speed = 25f;
+		Vehicle vehicle = GameManager.instance.playerVehicle;
+		vehicle.rBody.velocity = vehicle.transform.forward * speed;
+		for (float left = metres; left > 0f; left -= speed * Time.fixedDeltaTime)
+		{
+			vehicle.transform.position += vehicle.transform.forward * Mathf.Min(left, speed * Time.fixedDeltaTime);
+			EngineHost.Frame();
+		}
+		vehicle.rBody.velocity = Vector3.zero;
 	}
 
 	/// <summary>

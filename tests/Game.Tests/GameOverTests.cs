@@ -15,14 +15,15 @@ public class GameOverTests : GameTest
 	/// <summary>
 	/// A returning player past the tutorial runs, on the Home screen.
 	/// </summary>
-	static void Returning(int coins = 0, float best = 0f)
+	static void Returning(int coins = 0, float best = 0f, bool presentDue = false)
 	{
 		Save(GameData.GameFlag.FirstRunComplete, GameData.GameFlag.SecondRunComplete);
 		GameData.travelledDistance = best;
 		GameData.ApplySessionStats();
 		GameData.ResetSessionStats();
 		GameData.AddPresentCoins(coins);
-		GameData.SetPresentCollected();
+		if (!presentDue)
+			GameData.SetPresentCollected();
 		GameData.Save();
 		Boot();
 		EngineHost.Tap();
@@ -37,12 +38,19 @@ public class GameOverTests : GameTest
 	{
 		if (fromMap)
 			GameManager.TriggerGameStart();
-		GameData.travelledDistance = distance;
+		Play.Drive(distance);
 		GameData.coinsCollected = coins;
 		Play.Crash();
 		EngineHost.Seconds(3.1f);
 		Assert.Equal(HUDManager.Screen.GameOver, HUDManager.instance.GetCurrentScreen());
 		EngineHost.Seconds(1.5f);
+	}
+
+	static void CloseMissionPopups()
+	{
+		while (Click(Screen + "/MissionCompletePopup/Dialog/Options/Option0"))
+			EngineHost.Frames(2);
+		EngineHost.Seconds(0.5f);
 	}
 
 	static void Finish()
@@ -59,14 +67,20 @@ public class GameOverTests : GameTest
 	[Fact]
 	public void TheRunsEndShowsDistancesRecordsTheRunAndAnimatesTheButtons()
 	{
-		Returning(best: 150);
-		Run(420.4f, 7);
+		Returning(best: 150, presentDue: true);
+		GameManager.TriggerGameStart();
+		Play.Drive(20f);
+		Assert.Equal("20", TextAt("Canvas/CommonScreen/Distance"));
+		GameManager.instance.playerVehicle.transform.position = GameManager.instance.startPos;
+		EngineHost.Frame();
+		Assert.Equal(20f, GameData.travelledDistance);
+		Run(420.4f, 7, fromMap: false);
 		Assert.Equal("420", TextAt(Screen + "/Distances/Last"));
 		Assert.Equal("Best: 420m", TextAt(Screen + "/Distances/Best"));
 		Assert.True(Shown(Screen + "/Distances/BestDistanceReward"));
 		Assert.Equal(570.4f, GameData.GetTravelledDistanceTotal(), 2);
 		Assert.Equal(7 + 20 + 50, GameData.GetTotalCoinCount());
-		Assert.Equal("Next present in 5h 59m", TextAt(Screen + "/Present/Text"));
+		Assert.Equal("READY!", TextAt(Screen + "/Present/Text"));
 		Assert.Contains("UnityAnalytics GameOver {type=Normal, travelled=420}", AnalyticsLog.events);
 		Assert.Contains("UnityAnalytics CoinsCollected {value=7, type=PerRun}", AnalyticsLog.events);
 		Assert.Contains("UnityAnalytics GameOver {type=NewBestDistance, travelled=420}", AnalyticsLog.events);
@@ -79,6 +93,42 @@ public class GameOverTests : GameTest
 		Assert.True(row[0].localScale.x < row[4].localScale.x && row[4].localScale.x < 1f);
 		EngineHost.Seconds(1.5f);
 		Assert.Equal(HUDManager.Screen.Home, HUDManager.instance.GetCurrentScreen());
+		Assert.Equal("77", TextAt("Canvas/CommonScreen/Coins"));
+		Run("pause", "resume");
+		Assert.Contains("GameAnalytics Source Distance 400 CoreGameplay DistanceOrganic", AnalyticsLog.events);
+
+		GameData.SetPresentCollected();
+		Run(500);
+		CloseMissionPopups();
+		Assert.Equal(new[] { "500", "Best: 500m" }, new[] { TextAt(Screen + "/Distances/Last"), TextAt(Screen + "/Distances/Best") });
+		Assert.True(Shown(Screen + "/Distances/BestDistanceReward"));
+		Assert.Equal("Next present in 5h 59m", TextAt(Screen + "/Present/Text"));
+		Assert.Contains("UnityAnalytics GameOver {type=Normal, travelled=500}", AnalyticsLog.events);
+		Finish();
+		Run(90);
+		Assert.Equal(new[] { "90", "Best: 500m" }, new[] { TextAt(Screen + "/Distances/Last"), TextAt(Screen + "/Distances/Best") });
+		Assert.False(Shown(Screen + "/Distances/BestDistanceReward"));
+		NoErrors();
+	}
+
+	[Fact]
+	public void AFirstRunsRestartHighlightIsNotAddedOnceTheScreenIsLeft()
+	{
+		Boot();
+		EngineHost.Tap();
+		EngineHost.Seconds(0.5f);
+		Click("Canvas/StartScreen/Landing/Play");
+		Run("frames", "30", "drive", "350", "crash", "frames", "160");
+		Assert.Equal("350", TextAt(Screen + "/Distances/Last"));
+		Click(Row + "Restart");
+		EngineHost.Seconds(2f);
+		Assert.Equal(HUDManager.Screen.Home, HUDManager.instance.GetCurrentScreen());
+		Assert.False(Shown("Canvas/Highlight/Restart"));
+
+		Run(100);
+		Click(Row + "Replay");
+		EngineHost.Seconds(2f);
+		Assert.Equal(HUDManager.Screen.Game, HUDManager.instance.GetCurrentScreen());
 		NoErrors();
 	}
 
@@ -118,6 +168,11 @@ public class GameOverTests : GameTest
 		Assert.False(Shown(Screen + "/MissionCompletePopup/Dialog/Mission"));
 		Click(Screen + "/MissionCompletePopup/Dialog/Options/Option0");
 		Assert.False(MissionsSystem.RewardOwed());
+		Assert.Equal(coins + 125 + 50 + 250, GameData.GetTotalCoinCount());
+		EngineHost.Seconds(1f);
+		Finish();
+		Run(0);
+		Assert.False(Shown(Screen + "/MissionCompletePopup"));
 		Assert.Equal(coins + 125 + 50 + 250, GameData.GetTotalCoinCount());
 		NoErrors();
 	}
@@ -161,6 +216,11 @@ public class GameOverTests : GameTest
 		EngineHost.Seconds(1f);
 		Assert.Equal(HUDManager.Screen.GameOver, HUDManager.instance.GetCurrentScreen());
 		retry.Dismiss();
+		Click(Row + "Share");
+		Play.Key("BACK");
+		EngineHost.Seconds(1f);
+		Assert.Equal(HUDManager.Screen.GameOver, HUDManager.instance.GetCurrentScreen());
+		Click("Canvas/DynamicDialog/Dialog/Options/Option1");
 		Play.Key("BACK");
 		EngineHost.Seconds(1f);
 		Assert.Equal(HUDManager.Screen.Home, HUDManager.instance.GetCurrentScreen());
@@ -170,7 +230,10 @@ public class GameOverTests : GameTest
 	public void ReplayAndChallengeRestartTheLoopAndALostChallengeOffersARetry()
 	{
 		Returning();
+		Run(0);
+		Finish();
 		Run(300);
+		CloseMissionPopups();
 		Click(Row + "GhostChallenge");
 		EngineHost.Seconds(1f);
 		Assert.Equal(HUDManager.Screen.Game, HUDManager.instance.GetCurrentScreen());
@@ -192,6 +255,13 @@ public class GameOverTests : GameTest
 		Assert.True(BrakesReplayManager.PlayingReplay());
 		Assert.Equal(100f, BrakesReplayManager.currentReplay.distance);
 		Assert.True(GameManager.instance.playerVehicle.bGhost);
+
+		Run(0, fromMap: false);
+		CloseMissionPopups();
+		Assert.False(Shown(Row + "Share"));
+		Finish();
+		Run(50);
+		Assert.True(Shown(Row + "Share"));
 		NoErrors();
 	}
 
@@ -211,6 +281,10 @@ public class GameOverTests : GameTest
 		Assert.True(Shown(Row + "Leaderboard/GPGLeaderboard"));
 		Click(Row + "Leaderboard");
 		Assert.True(Logged("Leaderboard failyleaderboard shown"));
+		Finish();
+		Run(400);
+		CloseMissionPopups();
+		Assert.Equal(400000, Leaderboards.scores["failyleaderboard"]);
 	}
 
 	[Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -243,5 +244,20 @@ public class StartTests : GameTest
 		body.velocity = new Vector3(0, 0, 100f);
 		EngineHost.Frame();
 		Assert.Equal(240f, needle.localEulerAngles.z, 2);
+
+		float least = 360f;
+		IEnumerator Watch()
+		{
+			for (;;)
+			{
+				least = Mathf.Min(least, needle.localEulerAngles.z);
+				yield return null;
+			}
+		}
+		body.velocity = Vector3.zero;
+		GameManager.instance.StartCoroutine(Watch());
+		Run("drive", "20", "frames", "1");
+		Assert.Equal(0f, least, 2);
+		Assert.Equal(120f, needle.localEulerAngles.z, 2);
 	}
 }
