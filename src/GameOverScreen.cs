@@ -818,11 +818,10 @@ public class GameOverScreen : MonoBehaviour
         Gamepad.SetFirstButtonForNavigation(restartBtn);
         if (!hasBeenEnabled)
         {
+            hasBeenEnabled = true;
             forceReviveOffer = false;
             GameCenter_GPGSManager.SignedInEvent += OnUserSignedIn;
         }
-
-        hasBeenEnabled = true;
 
         CalculateBestScore();
         // The balance shows the coins this run's map milestones and best paid.
