@@ -977,9 +977,9 @@ public static class Analytics
 
     static public void VehicleCrash(string section, Vector3 position)
     {
-        // The whole-number x goes into the upper 32 bits and y into the lower 32. A negative y is
-        // sign-extended and so fills the upper bits as well, which hides x.
-        long combinedLocation = (((long)position.x) << 32) | ((long)position.y);
+        // The whole-number x goes into the upper 32 bits and y into the lower 32; y is masked to
+        // its 32 bits, so a negative y does not fill the upper bits and hide x.
+        long combinedLocation = (((long)position.x) << 32) | ((long)position.y & 0xFFFFFFFFL);
         GoogleAnalyticsV4 instance = GoogleAnalyticsV4.getInstance();
         if (instance != null)
         {

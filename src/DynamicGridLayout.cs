@@ -65,14 +65,13 @@ public class DynamicGridLayout : MonoBehaviour
         int cellRowCount = grid.constraintCount;
         if (grid.constraint == GridLayoutGroup.Constraint.FixedColumnCount)
         {
-            // Integer division: for example 7 elements in 3 columns gives 2 rows, so the last
-            // partial row is not counted; fewer elements than columns gives 0 and a division by
-            // zero below.
-            cellRowCount = lastElementCount / cellColumnCount;
+            // Rounded up, so a partial last row counts: for example 7 elements in 3 columns gives
+            // 3 rows, and fewer elements than columns gives 1.
+            cellRowCount = (lastElementCount + cellColumnCount - 1) / cellColumnCount;
         }
         else if (grid.constraint == GridLayoutGroup.Constraint.FixedRowCount)
         {
-            cellColumnCount = lastElementCount / cellRowCount;
+            cellColumnCount = (lastElementCount + cellRowCount - 1) / cellRowCount;
         }
 
         // Cells split the rect evenly, with no spacing or padding subtracted.

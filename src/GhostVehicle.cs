@@ -197,7 +197,8 @@ public partial class GhostVehicle : MonoBehaviour {
         void WriteFixedPoint(float v, BinaryWriter bin)
         {
             v *= (1.0f / (1.0f / 32768.0f));
-            bin.Write((short)v);
+            // Clamped so a full 1.0 (32768) stays at the top of the signed 16-bit range.
+            bin.Write((short)Mathf.Clamp(v, short.MinValue, short.MaxValue));
         }
 
         float ReadFixedPoint(BinaryReader bin)
@@ -298,7 +299,7 @@ public partial class GhostVehicle : MonoBehaviour {
         {
             int count = bin.ReadInt16();
             if (count > 0) {
-                items = new List<GhostPickup>(count);
+                items.Clear();
                 float[] timestamps = DecodeTimestamps(bin, count);
                 float[] durations = DecodeTimestamps(bin, count);
                 for (int i = 0; i < count; i++) {
@@ -315,12 +316,12 @@ public partial class GhostVehicle : MonoBehaviour {
         {
             int count = bin.ReadInt16();
             if (count > 0) {
-                items = new List<GhostPickup>(count);
+                items.Clear();
                 for (int i = 0; i < count; i++) {
                     GhostPickup item = new GhostPickup();
                     item.pickupIndex = bin.ReadInt16();
-                    item.timestamp = bin.ReadSingle();
                     item.duration = ReadUnsignedFixedPoint(bin);
+                    item.timestamp = bin.ReadSingle();
                     items.Add(item);
                 }
             }
@@ -783,7 +784,7 @@ public partial class GhostVehicle : MonoBehaviour {
             vehicleID = bin.ReadInt16();
             driverID = bin.ReadInt16();
             costumeID = bin.ReadInt16();
-            themeID = bin.ReadUInt16();
+            themeID = bin.ReadInt16();
 
             // the date is only present from minor version 8 on
             if (versionMinor > 7) {
@@ -1809,6 +1810,7 @@ public partial class GhostVehicle : MonoBehaviour {
         if (instance == null || recording == null) return;
         instance.ShiftData(ref recording, ref instance.current);
         instance.pickupsOnField = new List<int>(recording.pickupsOnField);
+        instance.pickupsClaimed = new List<GhostPickup>(recording.pickupsClaimed);
         instance.trafficSeeds = new List<int>(recording.trafficSeeds);
     }
 

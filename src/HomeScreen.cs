@@ -226,10 +226,10 @@ public class HomeScreen : MonoBehaviour
 				// back out to the OS homecreen if we're in the App
 				using (var up = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 				{
-					var currentActivity = up.GetStatic<AndroidJavaObject>("currentActivity");
+					using (var currentActivity = up.GetStatic<AndroidJavaObject>("currentActivity"))
 					using (var homeIntent = new AndroidJavaObject("android.content.Intent", "android.intent.action.MAIN"))
 					{
-						homeIntent.Call<AndroidJavaObject>("addCategory", "android.intent.category.HOME");
+						homeIntent.Call<AndroidJavaObject>("addCategory", "android.intent.category.HOME").Dispose();
 						currentActivity.Call("startActivity", homeIntent);
 					}
 				}

@@ -104,7 +104,7 @@ public class ItemPreviewRack : MonoBehaviour
         }
 
         float targetPos = onPositionRequest.Invoke();
-        posX = Mathf.SmoothDamp(posX, targetPos*itemSpacing, ref velocity, positionalElasticity);
+        posX = Mathf.SmoothDamp(posX, transform.position.x + targetPos*itemSpacing, ref velocity, positionalElasticity);
 
         // Spawning is checked only when the rounded position reaches a new index.
         int index = Mathf.RoundToInt(targetPos);

@@ -101,11 +101,11 @@ public class ItemPreviewSystem : MonoBehaviour
 	void GetTemporaryRenderTexture(int Width, int Height)
 	{
 		if (rTexture != null) {
-			// The texture is reused while the size stays the same. It is released only when the
-			// size changes.
+			// The texture is reused while the size stays the same. It goes back to the pool only
+			// when the size changes.
 			if (lastRThieght == Height && lastRTwidth == Width)
 				return;
-			rTexture.Release();
+			RenderTexture.ReleaseTemporary(rTexture);
 		}
 
 		lastRThieght = Height;

@@ -14,9 +14,10 @@ public class MainGui : MonoBehaviour
 {
     /// <summary>
     /// Every UI change goes through this queue and runs when Update drains it, not inside the SDK
-    /// callback that requested it.
+    /// callback that requested it. SDK callbacks can come on other threads, so the queue is a
+    /// concurrent one.
     /// </summary>
-    private static readonly Queue<Action> _updateOnMainThreadActions = new Queue<Action>();
+    private static readonly System.Collections.Concurrent.ConcurrentQueue<Action> _updateOnMainThreadActions = new System.Collections.Concurrent.ConcurrentQueue<Action>();
     private static MenuWrapper _menuWrapper;
     /// <summary>
     /// Holds only pushed menus. The main menu is never on it, so a count of zero means the main
@@ -123,8 +124,8 @@ public class MainGui : MonoBehaviour
         // PubServices OnServiceAvailabilityChanged
         PubServices.OnServiceAvailabilityChanged += (PubServicesStatus status, string error) =>
         {
-            // AddLog and SetStatus enqueue again from inside this action. Update rechecks Count,
-            // so they still run in the same frame.
+            // AddLog and SetStatus enqueue again from inside this action. Update dequeues until
+            // the queue is empty, so they still run in the same frame.
             _updateOnMainThreadActions.Enqueue(() =>
                 {
                     AddLog("OnServiceAvailabilityChanged received");
@@ -241,9 +242,10 @@ public class MainGui : MonoBehaviour
     {
         // Loops until the queue is empty, so actions enqueued by other actions run in the same
         // pass.
-        while (_updateOnMainThreadActions.Count > 0)
+        Action action;
+        while (_updateOnMainThreadActions.TryDequeue(out action))
         {
-            _updateOnMainThreadActions.Dequeue()();
+            action();
         }
     }
 

@@ -103,12 +103,12 @@ public class MenuWrapper : MenuBase
                 Color prevBackgroundColor = GUI.backgroundColor;
                 GUI.backgroundColor = Color.red;
 
-                GUI.backgroundColor = prevBackgroundColor;
                 if (GUILayout.Button("<=", buttonStyle))
                 {
                     MainGui.AddLog("Cancel clicked");
                     MainGui.PopCurrentMenu();
                 }
+                GUI.backgroundColor = prevBackgroundColor;
 
                 // Shifts the title left so it stays centred across the whole bar despite the back
                 // button. For example, buttonSize 40 and horizontal padding 12 give an offset of

@@ -43,6 +43,8 @@ public class PackScreenItem : MonoBehaviour
         }
         bonusCoinsObj = transform.Find("BonusCoins").gameObject;
         bonusCoinsTxt = bonusCoinsObj.GetComponentInChildren<Text>();
+        itemBorder = transform.Find("Border").GetComponent<Image>();
+        itemBG = transform.Find("BG").GetComponent<Image>();
     }
 
     public void Show(PackScreen.PackItem data, Action onPress)

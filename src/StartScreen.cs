@@ -185,10 +185,10 @@ public class StartScreen : MonoBehaviour
 			// of quitting.
 			using (AndroidJavaClass UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 			{
-				AndroidJavaObject currentActivity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+				using (AndroidJavaObject currentActivity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
 				using (AndroidJavaObject intent = new AndroidJavaObject("android.content.Intent", new object[]{"android.intent.action.MAIN"}))
 				{
-					intent.Call<AndroidJavaObject>("addCategory", new object[]{"android.intent.category.HOME"});
+					intent.Call<AndroidJavaObject>("addCategory", new object[]{"android.intent.category.HOME"}).Dispose();
 					currentActivity.Call("startActivity", new object[]{intent});
 				}
 			}

@@ -24,6 +24,8 @@ public class UILayoutGroupTween : MonoBehaviour {
   public bool fromIsInitial;
 
   private bool rested;
+  // The padding's unrounded value, so steps under a pixel add up.
+  private Vector4 padding;
 
   private void Awake() {
     rectTransform = transform as RectTransform;
@@ -37,6 +39,7 @@ public class UILayoutGroupTween : MonoBehaviour {
     // Snap to the current state's target so the first frame shows no motion.
     layout.padding = open ? from.padding : to.padding;
     layout.spacing = open ? from.spacing : to.spacing;
+    padding = new Vector4(layout.padding.left, layout.padding.right, layout.padding.top, layout.padding.bottom);
 
     LayoutRebuilder.ForceRebuildLayoutImmediate(rectTransform);
   }
@@ -71,12 +74,11 @@ public class UILayoutGroupTween : MonoBehaviour {
     // Open heads toward from, closed toward to.
     var target = open ? this.from : this.to;
 
-    if (layout.padding.horizontal != target.padding.horizontal
-        || layout.padding.vertical != target.padding.vertical) {
+    if (layout.padding.left != target.padding.left || layout.padding.right != target.padding.right
+        || layout.padding.top != target.padding.top || layout.padding.bottom != target.padding.bottom) {
 
-      var cur = new Vector4(layout.padding.left, layout.padding.right, layout.padding.top, layout.padding.bottom);
       var to = new Vector4(target.padding.left, target.padding.right, target.padding.top, target.padding.bottom);
-      var next = Vector4.MoveTowards(cur, to, speed * Time.deltaTime);
+      var next = padding = Vector4.MoveTowards(padding, to, speed * Time.deltaTime);
       layout.padding = new RectOffset((int)next.x, (int)next.y, (int)next.z, (int)next.w);
 
       rested = false;

@@ -74,7 +74,10 @@ public class UIMapLocation : MonoBehaviour {
     float gray                      = ( solidColor.r + solidColor.g + solidColor.b ) * 0.33333334f;
     desaturatedColor                = new Color( gray, gray, gray );
     mapPlate                        = WorldMapRig.instance.GetPlateObj( databaseIdx );
-    // Prepare Visuals
+    // Prepare Visuals (a new Initialize replaces the copy made by the last one)
+    if( pinMaterial != null ) {
+      Destroy( pinMaterial );
+    }
     pinMaterial                     = new Material( pinImage.material );
     pinImage.material               = pinMaterial;
     mapPlate.SetScale( 0f );
@@ -241,6 +244,12 @@ public class UIMapLocation : MonoBehaviour {
 
     locationIconSelectedTween.mode = TweenMode.Once;
     locationIconSelectedTween.Stop();
+  }
+
+  private void OnDestroy() {
+    if( pinMaterial != null ) {
+      Destroy( pinMaterial );
+    }
   }
 
   // Private Functions

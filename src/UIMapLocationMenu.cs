@@ -596,9 +596,9 @@ public class UIMapLocationMenu : MonoBehaviour
 
     public bool IsTransitioning()
     {
-        // This is true while the object is active and the current layer-0 state's length is
-        // greater than its normalized time.
-        return animator != null ? gameObject.activeSelf && animator.GetCurrentAnimatorStateInfo(0).length > animator.GetCurrentAnimatorStateInfo(0).normalizedTime : false;
+        // This is true while the object is active and the current layer-0 state has not yet
+        // played through once.
+        return animator != null ? gameObject.activeSelf && animator.GetCurrentAnimatorStateInfo(0).normalizedTime < 1f : false;
     }
     #endregion
 
@@ -620,7 +620,8 @@ public class UIMapLocationMenu : MonoBehaviour
                 // A single ad never adds more than 200 coins, whatever amount the mediation
                 // reports.
                 const int MAX_COIN_REWARD = 200;
-                GameData.AddCoinsByAd(Mathf.Min(MAX_COIN_REWARD, rewardAmount));
+                rewardAmount = Mathf.Min(MAX_COIN_REWARD, rewardAmount);
+                GameData.AddCoinsByAd(rewardAmount);
                 
                 GameData.Save(false);
                 GameManager.DelayInterstitialAd();

@@ -218,9 +218,12 @@ public class VehicleGarage : MonoBehaviour
     VehicleInfo[] SortSets(VehicleInfo[] set) {
         List<VehicleInfo> sortedVehicles = new List<VehicleInfo>();
 
-        // The loop runs one past the theme count so vehicles of set == content.Length are kept;
-        // sets beyond that are dropped. With 4 themes, sets 0–4 survive and set 5 is lost.
-        for (int i = 0; i < ThemeMapDatabase.instance.content.Length + 1; ++i) {
+        // The loop runs up to the highest set among the vehicles, so extra sets past the theme
+        // count are kept as well.
+        int maxSet = -1;
+        foreach (VehicleInfo data in set)
+            maxSet = Mathf.Max(maxSet, data.set);
+        for (int i = 0; i <= maxSet; ++i) {
             VehicleInfo[] setVehicles = Array.FindAll(set, data => data.set == i);
 
             Array.Sort(setVehicles, (a, b) => a.index.CompareTo(b.index));

@@ -765,9 +765,10 @@ public class WorldMap : MonoBehaviour
 		var currentDistance = originalDistance;
 
 		// FindIndex returns -1 when no location lies beyond the distance, so subtracting one gives
-		// -2 once the distance is past the last location. Only the final index below is corrected
-		// for that case.
+		// -2 once the distance is past the last location. Both indices are corrected for that case.
 		int locationIndex = Array.FindIndex(locations, (data) => data.unlockDistance > currentDistance) - 1;
+		if(locationIndex < 0)
+			locationIndex = ThemeMapDatabase.instance.GetFinalLevelIndex();
 		int finalLocationIndex = Array.FindIndex(locations, (data) => data.unlockDistance > totalDistance) - 1;
 		// A total beyond every location means the player has reached the end, so the loop runs up
 		// to the last level index.
@@ -1115,14 +1116,11 @@ public class WorldMap : MonoBehaviour
 		var base_y = corners[0].y;
 		var area_y = position.y;
 		area_y -= base_y;
-		// Maps the target's height on the content to the scroll value that centres it. Example:
-		// when the viewport is half the content height, a point at 0.75 gives (0.25 × 2) + 0.5,
-		// which is clamped to 1.
-		var normalized = area_y / height;
-		normalized -= 0.5f;
-		var viewportScale = height2 / height;
-		normalized *= (1f / viewportScale);
-		normalized += 0.5f;
+		// Maps the target's height on the content to the scroll value that centres it: the
+		// viewport's centre travels from half its height to the content height less that. Example:
+		// when the viewport is half the content height, a point at 0.75 gives (0.75 - 0.25) × 2,
+		// which is 1, the top.
+		var normalized = (area_y - height2 / 2f) / (height - height2);
 		scrollview.verticalNormalizedPosition = Mathf.Clamp(normalized, 0f, 1f);
 	}
 
@@ -1400,7 +1398,10 @@ public class WorldMap : MonoBehaviour
 
 		public void Invoke()
 		{
-			onComplete(ItemPreviewSystem.instance.CreateItemSprite(type, index, UIMapLocationMenu.SHOP_TILE_RENDER_SIZE));
+			// An override material renders a fresh preview in it; the sprite cache holds plain renders only.
+			onComplete(material != null
+				? ItemPreviewSystem.instance.CreateItemSprite(ItemPreviewSystem.instance.GetPreviewObject(type, index, material), UIMapLocationMenu.SHOP_TILE_RENDER_SIZE)
+				: ItemPreviewSystem.instance.CreateItemSprite(type, index, UIMapLocationMenu.SHOP_TILE_RENDER_SIZE));
 		}
 	}
 
@@ -2203,19 +2204,21 @@ public class WorldMap : MonoBehaviour
 
 				if(idx < milesCount) {
 					type = GiftType.MILES;
-					// Coin and mile entries hold amounts, so idx becomes the amount. For vehicles
-					// and costumes, idx is left as a position within that kind's part of the pool.
+					// Coin and mile entries hold amounts, so idx becomes the amount. Vehicle and
+					// costume entries hold the item's index.
 					idx = prizePool[idx + coinCount];
 				} else {
 					idx -= milesCount;
 
 					if(idx < vehicleCount) {
 						type = GiftType.VEHICLE;
+						idx = prizePool[idx + coinCount + milesCount];
 					} else {
 						idx -= vehicleCount;
 
 						if(idx < costumeCount) {
 							type = GiftType.COSTUME;
+							idx = prizePool[idx + coinCount + milesCount + vehicleCount];
 						} else {
 							type = GiftType.NONE;
 						}

@@ -57,8 +57,8 @@ public class WorldMapRig : MonoBehaviour
 			
 			var meshRender = gameObject.Get<MeshRenderer>();
 			// Each plate gets its own material copy so SetColor on one tile leaves the others'
-			// colour unchanged.
-			material = new Material(meshRender.material);
+			// colour unchanged; the rig destroys it with itself.
+			material = new Material(meshRender.sharedMaterial);
 			meshRender.material = material;
 		}
 		
@@ -103,7 +103,12 @@ public class WorldMapRig : MonoBehaviour
 	{
 		if (rTexture)
 		{
-			rTexture.Release();
+			RenderTexture.ReleaseTemporary(rTexture);
+		}
+
+		for (int a = 0;a < plates.Length;a++)
+		{
+			Destroy(plates[a].material);
 		}
 		
 		if (_instance == this)
@@ -119,7 +124,7 @@ public class WorldMapRig : MonoBehaviour
 			if (lastRThieght == Height && lastRTwidth == Width) {
 				return;
 			} else {
-				rTexture.Release();
+				RenderTexture.ReleaseTemporary(rTexture);
 			}
 		}
 		

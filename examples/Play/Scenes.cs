@@ -461,6 +461,8 @@ public static partial class Play
 		foreach (string ability in abilityIcons)
 			Make(item + "/SpecialAbility/Icons/" + ability);
 		Make(item + "/BonusCoins/Text", typeof(Text));
+		Make(item + "/Border", typeof(Image));
+		Make(item + "/BG", typeof(Image));
 		var tab = Make(item, typeof(Button), typeof(PackScreenItem)).GetComponent<PackScreenItem>();
 		((RectTransform)tab.transform).sizeDelta = new Vector2(300, 400);
 		((RectTransform)EngineHost.Find(root + "/Items/Viewport").transform).sizeDelta = new Vector2(1600, 600);

@@ -370,7 +370,7 @@ namespace ObviTo
 
 		/// <summary>
 		/// Splits into numbers, identifiers, quoted strings kept with their quotes, two-character
-		/// comparisons ending in '=', and single characters otherwise.
+		/// comparisons ending in '=', "&&" and "||", and single characters otherwise.
 		/// </summary>
 		static string[] Tokenize(string statement)
 		{
@@ -400,6 +400,8 @@ namespace ObviTo
 					if (e == statement.Length) {
 						throw new System.Exception("mis-matched string quotes");
 					}
+					e++;
+				} else if (e < statement.Length && (statement[s] == '&' || statement[s] == '|') && statement[e] == statement[s]) {
 					e++;
 				} else if (e < statement.Length && statement[e] == '=') {
 					foreach (char otherSym in "<>=!") {
@@ -457,7 +459,7 @@ namespace ObviTo
 				tp++;
 			} else if (char.IsDigit(token[tp], 0)) {
 				if (token[tp].Contains(".")) {
-					expr = AstNode.Float(float.Parse(token[tp]));
+					expr = AstNode.Float(float.Parse(token[tp], System.Globalization.CultureInfo.InvariantCulture));
 				} else {
 					expr = AstNode.Int(int.Parse(token[tp]));
 				}
@@ -572,6 +574,15 @@ namespace ObviTo
 						op = expr.resultType == DraranorScript.ValueType.Int ? DraranorScript.Op.I_SUB : DraranorScript.Op.F_SUB;
 						myPcd = Precedence.AddSub;
 						type = expr.resultType;
+					} else if (token[tp][0] == '<' || token[tp][0] == '>') {
+						if (expr.resultType != DraranorScript.ValueType.Int && expr.resultType != DraranorScript.ValueType.Float) {
+							throw new System.Exception("Bad LHS type for operator: " + token[tp]);
+						}
+						op = token[tp][0] == '<'
+							? (expr.resultType == DraranorScript.ValueType.Int ? DraranorScript.Op.I_LT : DraranorScript.Op.F_LT)
+							: (expr.resultType == DraranorScript.ValueType.Int ? DraranorScript.Op.I_GT : DraranorScript.Op.F_GT);
+						myPcd = Precedence.Comparison;
+						type = DraranorScript.ValueType.Bool;
 					} else {
 						throw new System.Exception("Unexpected token: " + token[tp]);
 					}

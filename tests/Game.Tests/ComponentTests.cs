@@ -153,6 +153,19 @@ public class ComponentTests : EngineTest
 		EngineHost.Frame();
 		Assert.Equal(GridLayoutGroup.Constraint.FixedRowCount, grid.constraint);
 		Assert.Equal(new Vector2(200, 200), grid.cellSize);
+
+		// Fewer elements than columns still fill one row.
+		var fewObj = Play.Make("Canvas/Few");
+		Play.Make("Canvas/Few/Cell0");
+		((RectTransform)fewObj.transform).sizeDelta = new Vector2(600, 400);
+		fewObj.SetActive(false);
+		var few = fewObj.AddComponent<GridLayoutGroup>();
+		few.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+		few.constraintCount = 3;
+		fewObj.AddComponent<DynamicGridLayout>();
+		fewObj.SetActive(true);
+		EngineHost.Frame();
+		Assert.Equal(new Vector2(200, 400), few.cellSize);
 	}
 
 	[Fact]
@@ -180,6 +193,16 @@ public class ComponentTests : EngineTest
 		EngineHost.Frames(60);
 		Assert.Equal(0f, layout.spacing, 3);
 		Assert.Equal(0, layout.padding.right);
+
+		// Padding moved from one side to the other, at under a pixel a frame.
+		tween.from.padding = new RectOffset(0, 40, 0, 0);
+		tween.Play();
+		EngineHost.Frames(60);
+		tween.to.padding = new RectOffset(40, 0, 0, 0);
+		tween.speed = 10;
+		tween.Reverse();
+		EngineHost.Frames(300);
+		Assert.Equal(new[] { 40, 0 }, new[] { layout.padding.left, layout.padding.right });
 	}
 
 	[Fact]

@@ -105,8 +105,10 @@ public class GameOverTests : GameTest
 		Assert.Equal("Next present in 5h 59m", TextAt(Screen + "/Present/Text"));
 		Assert.Contains("UnityAnalytics GameOver {type=Normal, travelled=500}", AnalyticsLog.events);
 		Finish();
+		PresentDueIn(TimeSpan.FromSeconds(30));
 		Run(90);
 		Assert.Equal(new[] { "90", "Best: 500m" }, new[] { TextAt(Screen + "/Distances/Last"), TextAt(Screen + "/Distances/Best") });
+		Assert.Equal("Next present in 0h 00m", TextAt(Screen + "/Present/Text"));
 		Assert.False(Shown(Screen + "/Distances/BestDistanceReward"));
 		NoErrors();
 	}

@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -19,6 +21,19 @@ public abstract class GameTest : EngineTest
 		foreach (var flag in flags)
 			GameData.SetFlag(flag);
 		GameData.Save();
+	}
+
+	/// <summary>
+	/// Leaves this long until the next present, as the save of a present collected that much less
+	/// than the interval ago holds it.
+	/// </summary>
+	protected static void PresentDueIn(TimeSpan left)
+	{
+		GameData.SetPresentCollected();
+		GameData.Save();
+		long collected = (DateTime.UtcNow - TimeSpan.FromHours(6) + left).Ticks;
+		PlayerPrefs.SetString("gamedata", Regex.Replace(PlayerPrefs.GetString("gamedata"), "\"lastPresent\":[^,}]+", "\"lastPresent\":" + collected));
+		GameData.Load();
 	}
 
 	/// <summary>

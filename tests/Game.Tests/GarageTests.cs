@@ -118,6 +118,7 @@ public class GarageTests : GameTest
 		Assert.False(vehicle.GetComponent<Rigidbody>().useGravity);
 		Assert.False(vehicle.GetComponentInChildren<VehicleAbilityManager>().enabled);
 
+		rack.position = new Vector3(5f, 0f, 0f);
 		var garage = Find<VehicleGarage>(Vehicles);
 		garage.TryIndexCycle(1);
 		garage.TryIndexCycle(1);
@@ -127,6 +128,6 @@ public class GarageTests : GameTest
 		float spacing = xs[1] - xs[0];
 		Assert.True(spacing > 0f);
 		Assert.Equal(new[] { 0f, spacing, 2 * spacing, 3 * spacing }, xs);
-		Assert.Equal(2 * spacing, GameObject.Find("GarageRack/CameraRig").transform.position.x, 1);
+		Assert.Equal(5f + 2 * spacing, GameObject.Find("GarageRack/CameraRig").transform.position.x, 1);
 	}
 }

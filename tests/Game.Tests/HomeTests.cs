@@ -56,12 +56,15 @@ public class HomeTests : GameTest
 
 		Find<UIMapLocationMenu>(Menu).HideWithSfx();
 		EngineHost.Seconds(1f);
+		Find<ScrollRect>(Map + "/Area").viewport.sizeDelta = new Vector2(1920, 600);
 		HUDManager.instance.GoToScreen(HUDManager.Screen.Settings);
 		Assert.False(Shown(Map));
 		HUDManager.instance.GoToScreen(HUDManager.Screen.Home);
 		EngineHost.Seconds(3f);
 		Assert.True(Shown(Map));
 		Assert.False(Shown(Menu));
+		// Its pin, 390 up the 1080 content, is centred in the 600 viewport: (390 - 300) / (1080 - 600).
+		Assert.Equal(0.1875f, Find<ScrollRect>(Map + "/Area").verticalNormalizedPosition, 3);
 		NoErrors();
 	}
 
@@ -210,6 +213,7 @@ public class HomeTests : GameTest
 		ToHome();
 		var milestone = GameObject.Find(Map + "/MilestonePopup");
 		Assert.NotNull(milestone);
+		Assert.All(GameObject.Find(Map + "/Area/Viewport/Content/LocationPins").GetComponentsInChildren<Button>(true), pin => Assert.False(pin.interactable));
 		Assert.Equal("50 coins", TextAt(Map + "/MilestonePopup/Panel/Name"));
 		Click(Map + "/MilestonePopup/Panel/Options/Done");
 		EngineHost.Seconds(2f);

@@ -72,6 +72,12 @@ public class StartTests : GameTest
 		GameData.Save();
 		Boot();
 		Assert.Equal("Next present in 5h 59m", TextAt("Canvas/StartScreen/Splash/Present/Text"));
+
+		Restart();
+		GameData.Load();
+		PresentDueIn(TimeSpan.FromSeconds(30));
+		Boot();
+		Assert.Equal("Next present in 0h 00m", TextAt("Canvas/StartScreen/Splash/Present/Text"));
 	}
 
 	[Fact]
