@@ -474,7 +474,7 @@ public class WorldMap : MonoBehaviour
 		progressSkipBtn = transform.Get<Button>("Progress/Skip");
 		progressSkipBtn.onClick.AddListener(SkipProgress);
 
-		SetCurrentScaleMarker(DEFUALT_MARKER_SCALE);
+		SetCurrentScaleMarker(DEFAULT_MARKER_SCALE);
 
 		setup = true;
 	}
@@ -492,7 +492,7 @@ public class WorldMap : MonoBehaviour
 
 		return Sprite.Create(logoTexture, rect, pivot);
 	}
-	const float DEFUALT_MARKER_SCALE = 3f;
+	const float DEFAULT_MARKER_SCALE = 3f;
 
 	void CreateInitialState(Action onComplete = null)
 	{
@@ -1293,7 +1293,7 @@ public class WorldMap : MonoBehaviour
 
 				// The end-cap marker shrinks from 3 to 2 as the map zooms in, so its on-screen
 				// size stays close to its unzoomed size.
-				SetCurrentScaleMarker(DEFUALT_MARKER_SCALE - Mathf.Lerp(0f, 1f, v));
+				SetCurrentScaleMarker(DEFAULT_MARKER_SCALE - Mathf.Lerp(0f, 1f, v));
 
 				t += Time.deltaTime * speed;
 
@@ -1330,7 +1330,7 @@ public class WorldMap : MonoBehaviour
 				currentZoom = Mathf.Lerp(startingZoom, 1f, v);
 				scrollview.transform.localScale = new Vector3(currentZoom, currentZoom, currentZoom);
 
-				SetCurrentScaleMarker(DEFUALT_MARKER_SCALE - Mathf.Lerp(1f, 0f, v));
+				SetCurrentScaleMarker(DEFAULT_MARKER_SCALE - Mathf.Lerp(1f, 0f, v));
 
 				// Scaling by the starting zoom makes the restore run faster the further in the map
 				// was zoomed. At zoom 2 with a speed of 1 it takes half a second.
@@ -1346,7 +1346,7 @@ public class WorldMap : MonoBehaviour
 		}
 		while(newFocusTarget != Vector3.zero && newFocusNode != Vector3.zero);
 
-		SetCurrentScaleMarker(DEFUALT_MARKER_SCALE);
+		SetCurrentScaleMarker(DEFAULT_MARKER_SCALE);
 
 		ResetAfterFocus();
 	}
