@@ -360,7 +360,7 @@ public class WorldMap : MonoBehaviour
 			location = ThemeMapDatabase.instance.content[0];
 		}
 
-		var theme = (BrakesThemeInfo)location.theme;
+		var theme = location.theme;
 
 		int idx = Array.FindIndex(ThemeInfoSet.instance.data, (data) => data == theme);
 
@@ -498,7 +498,7 @@ public class WorldMap : MonoBehaviour
 	{
 		// An already active map is treated as built, and the callback runs at once without
 		// rebuilding the nodes.
-		if (gameObject.gameObject.activeSelf)
+		if (gameObject.activeSelf)
 		{
 			if(onComplete != null)
 				onComplete();
@@ -908,7 +908,7 @@ public class WorldMap : MonoBehaviour
 					// vehicles and costumes, this here is here to compensate.
 					if(!madeIAPProgress)
 					{
-						var theme = (BrakesThemeInfo)locations[finalLocationIndex].theme;
+						var theme = locations[finalLocationIndex].theme;
 
 						int idx = Array.FindIndex(ThemeInfoSet.instance.data, (data) => data == theme);
 
@@ -1882,9 +1882,9 @@ public class WorldMap : MonoBehaviour
 			// keeps its aspect ratio.
 			if(realWidth > maxSize)
 			{
-				var ratio = (float)maxSize / realWidth;
+				var ratio = maxSize / realWidth;
 				realHeight = realHeight * ratio;
-				realWidth = (float)maxSize;
+				realWidth = maxSize;
 			}
 
 
