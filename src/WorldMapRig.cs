@@ -41,7 +41,7 @@ public class WorldMapRig : MonoBehaviour
 
 	private Camera camera;
 	private RenderTexture rTexture;
-	private int lastRTwidth, lastRThieght;
+	private int lastRTwidth, lastRTheight;
 	
 	private GameObject platesParent;
 	private MapPlate[] plates;
@@ -121,14 +121,14 @@ public class WorldMapRig : MonoBehaviour
 		{
 			// Same size reuses the texture as is, so repeated requests at one size render into the
 			// same texture.
-			if (lastRThieght == Height && lastRTwidth == Width) {
+			if (lastRTheight == Height && lastRTwidth == Width) {
 				return;
 			} else {
 				RenderTexture.ReleaseTemporary(rTexture);
 			}
 		}
 		
-		lastRThieght = Height;
+		lastRTheight = Height;
 		lastRTwidth = Width;
 		rTexture = RenderTexture.GetTemporary(Width, Height, 16, TEXTURE_FORMAT);
 	}
