@@ -136,13 +136,12 @@ public class WorldMapRig : MonoBehaviour
 	public RenderTexture GetRenderTexture(int width, int height)
 	{
 		GetTemporaryRenderTexture(width, height);
-		var renderTexture = rTexture;
 		
-		camera.targetTexture = renderTexture;
+		camera.targetTexture = rTexture;
 
 		// The camera and plates are enabled only for this one Render call and hidden again
 		// afterwards, so the map is drawn only on request.
-		RenderTexture.active = renderTexture;
+		RenderTexture.active = rTexture;
 		camera.enabled = true;
 		platesParent.SetActive(true);
 		
@@ -150,9 +149,8 @@ public class WorldMapRig : MonoBehaviour
 		
 		camera.enabled = false;
 		platesParent.SetActive(false);
-		renderTexture = null;
-		camera.targetTexture = renderTexture;
-		RenderTexture.active = renderTexture;
+		camera.targetTexture = null;
+		RenderTexture.active = null;
 		
 		return rTexture;
 	}
