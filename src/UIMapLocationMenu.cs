@@ -136,9 +136,7 @@ public class UIMapLocationMenu : MonoBehaviour
         prizeBtn = optionsObj.Get<Button>("Prize");
         prizeBtn.onClick.Set(() =>
         {
-            // The prize costs 200 coins. The same threshold is used in OnPrizeOptionsUpdated, the
-            // highlight check and OnPrizeRequested, so all of them must change together.
-            if(GameData.GetTotalCoinCount() < 200)
+            if(GameData.GetTotalCoinCount() < WorldMap.PRIZE_COST)
             {
                 // The map is put into a locked state while the popup is open; the popup's close
                 // callback releases it with false.
@@ -247,7 +245,7 @@ public class UIMapLocationMenu : MonoBehaviour
 
     private void OnPrizeOptionsUpdated()
     {
-        bool priceMet = GameData.GetTotalCoinCount() >= 200;
+        bool priceMet = GameData.GetTotalCoinCount() >= WorldMap.PRIZE_COST;
         if (priceMet) // Satisfied, get the prize!
         {
             prizeBtn.Get<BaseTween>().Play();
@@ -260,7 +258,7 @@ public class UIMapLocationMenu : MonoBehaviour
         }
 
         var prizeBtnPriceTxt = prizeBtn.Get<Text>("Price/Text");
-        prizeBtnPriceTxt.text = 200.ToString();
+        prizeBtnPriceTxt.text = WorldMap.PRIZE_COST.ToString();
         var prizeBtnImg = prizeBtn.GetComponent<Image>();
         prizeBtnImg.color = priceMet ? GetColorFromHex("FF7900") : GetColorFromHex("805E40");
     }
@@ -523,7 +521,7 @@ public class UIMapLocationMenu : MonoBehaviour
         yield return new WaitForSeconds(0.5f);
 
         // Give highlights
-        if(!GameData.GetFlag(GameData.GameFlag.FirstPrize) && GameData.GetTotalCoinCount() >= 200) // Prize highlight
+        if(!GameData.GetFlag(GameData.GameFlag.FirstPrize) && GameData.GetTotalCoinCount() >= WorldMap.PRIZE_COST) // Prize highlight
         {
             HighlightElement.AddElement(prizeBtn.transform);
         }
@@ -644,7 +642,7 @@ public class UIMapLocationMenu : MonoBehaviour
     void OnPrizeRequested(ThemeMapDatabase.MapLocation location)
     {
         // Left overs from an old implementation.
-        if (GameData.GetTotalCoinCount() < 200)
+        if (GameData.GetTotalCoinCount() < WorldMap.PRIZE_COST)
         {
             ShowInsufficientCoinsPopup();
         }
