@@ -544,9 +544,8 @@ public class UIMapLocationMenu : MonoBehaviour
             // Each new tile captures its own slot number, so its click handlers map to
             // vehicles[slot] or costumes[slot] under whatever tab is open when clicked, not when
             // the tile was made.
-            int index2 = index;
-            newItem.Get<Button>().onClick.Set(() => SelectItem(index2));
-            newItem.Get<Button>("View").onClick.Set(() => ViewItem(index2));
+            newItem.Get<Button>().onClick.Set(() => SelectItem(index));
+            newItem.Get<Button>("View").onClick.Set(() => ViewItem(index));
             storeTiles.Add(new StoreTile(newItem));
         }
 
