@@ -7,7 +7,7 @@ using UnityEngine;
 public partial class GhostVehicle : MonoBehaviour {
 
     const int framesPerSecond = 10;
-    const float frameInterval = (1.0f / (float)framesPerSecond);
+    const float frameInterval = (1.0f / framesPerSecond);
 
     enum State {
         Idle,
@@ -338,7 +338,7 @@ public partial class GhostVehicle : MonoBehaviour {
         void ReadInt16List(List<int> items, BinaryReader bin)
         {
             for (int count = bin.ReadInt16(), i = 0; i < count; i++)
-                items.Add((int)bin.ReadInt16());
+                items.Add(bin.ReadInt16());
         }
 
         void WriteInt32List(List<int> items, BinaryWriter bin)
@@ -346,7 +346,7 @@ public partial class GhostVehicle : MonoBehaviour {
             // Record the number of items in this list
             bin.Write((ushort)items.Count);
             for (int i = 0; i < items.Count; i++)
-                bin.Write((System.Int32)items[i]);
+                bin.Write(items[i]);
         }
 
         void ReadInt32List(List<int> items, BinaryReader bin)
@@ -459,7 +459,7 @@ public partial class GhostVehicle : MonoBehaviour {
             Vector3 offsetMin = Vector3.zero;
             Vector3 offsetMax = Vector3.zero;
             for (int i = 0; i < count; i++) {
-                float t = ((float)timestamps[i] - timestamps[0]) / duration;
+                float t = (timestamps[i] - timestamps[0]) / duration;
                 Vector3 lerped = Vector3.Lerp(positions[0], positions[i1], t);
                 Vector3 offset = positions[i] - lerped;
                 MinMax(ref offsetMin, ref offsetMax, offset);
@@ -475,7 +475,7 @@ public partial class GhostVehicle : MonoBehaviour {
             WriteVector3(extents, bin);
 
             for (int i = 0; i < count; i++) {
-                float t = ((float)timestamps[i] - timestamps[0]) / duration;
+                float t = (timestamps[i] - timestamps[0]) / duration;
                 Vector3 lerped = Vector3.Lerp(minOffsetPosition, maxOffsetPosition, t);
                 Vector3 offset = Vector3.Scale(positions[i] - lerped, scale);
                 for (int j = 0; j < 3; j++) {
@@ -498,11 +498,11 @@ public partial class GhostVehicle : MonoBehaviour {
 
             Vector3[] ret = new Vector3[count];
             for (int i = 0; i < count; i++) {
-                float t = ((float)timestamps[i] - timestamps[0]) / duration;
+                float t = (timestamps[i] - timestamps[0]) / duration;
                 Vector3 lerped = Vector3.Lerp(minOffsetPosition, maxOffsetPosition, t);
                 Vector3 temp = Vector3.zero;
                 for (int j = 0; j < 3; j++) {
-                    temp[j] = (float)bin.ReadUInt16();
+                    temp[j] = bin.ReadUInt16();
                 }
                 ret[i] = (lerped + Vector3.Scale(temp, invScale));
             }
@@ -617,7 +617,7 @@ public partial class GhostVehicle : MonoBehaviour {
         {
             BinaryWriter bin = new BinaryWriter(output);
             bin.Write(MAGIC_NONCE);
-            bin.Write((ushort)VERSION_MAJOR);
+            bin.Write(VERSION_MAJOR);
             bin.Write((ushort)framesPerSecond);
             bin.Write(distance);
             bin.Write((ushort)vehicleID);
@@ -762,13 +762,13 @@ public partial class GhostVehicle : MonoBehaviour {
             MemoryStream modifiableStream = DraranorCompression.Decompress(data);
             BinaryReader dataBin = new BinaryReader(modifiableStream);
 
-            if (!Load_v_1_x_Data(dataBin, (ushort)versionMajor, (ushort)versionMinor)) {
+            if (!Load_v_1_x_Data(dataBin, versionMajor, versionMinor)) {
                 Debug.Log("BAD DATA v" + versionMajor + "." + versionMinor);
                 return false;
             }
             input.Position = input.Length - footerSize;
             bin = new BinaryReader(input);
-            if (!Load_v_1_x_Footer(bin, (ushort)versionMajor, (ushort)versionMinor)) {
+            if (!Load_v_1_x_Footer(bin, versionMajor, versionMinor)) {
                 Debug.Log("BAD DATA v" + versionMajor + "." + versionMinor);
                 return false;
             }
@@ -825,7 +825,7 @@ public partial class GhostVehicle : MonoBehaviour {
                     specialAbilitiesOwned.data[i] = bin.ReadBoolean();
 
 	            for (int i = 0; i < 4; i++)
-		            adRewardAbilities.data[i] = (float)bin.ReadInt16();                
+		            adRewardAbilities.data[i] = bin.ReadInt16();                
             }
 
             bBigHead = bin.ReadBoolean();
