@@ -618,7 +618,7 @@ public partial class GhostVehicle : MonoBehaviour {
             BinaryWriter bin = new BinaryWriter(output);
             bin.Write(MAGIC_NONCE);
             bin.Write(VERSION_MAJOR);
-            bin.Write((ushort)framesPerSecond);
+            bin.Write(VERSION_MINOR);
             bin.Write(distance);
             bin.Write((ushort)vehicleID);
             bin.Write((ushort)driverID);
@@ -720,7 +720,7 @@ public partial class GhostVehicle : MonoBehaviour {
             }
             ushort versionMajor = bin.ReadUInt16();
             ushort versionMinor = bin.ReadUInt16();
-            if (versionMajor != 1 || versionMinor > framesPerSecond) {
+            if (versionMajor != 1 || versionMinor > VERSION_MINOR) {
                 Debug.Log("BAD REPLAY VERSION: " + versionMajor + "." + versionMinor);
                 return false;
             }
@@ -778,7 +778,7 @@ public partial class GhostVehicle : MonoBehaviour {
         bool Load_v_1_x_Header(BinaryReader bin, ushort versionMajor, ushort versionMinor)
         {
             Debug.Assert(versionMajor == 1);
-            Debug.Assert(versionMinor <= framesPerSecond);
+            Debug.Assert(versionMinor <= VERSION_MINOR);
 
             distance = bin.ReadSingle();
             vehicleID = bin.ReadInt16();
@@ -797,7 +797,7 @@ public partial class GhostVehicle : MonoBehaviour {
         bool Load_v_1_x_Footer(BinaryReader bin, ushort versionMajor, ushort versionMinor)
         {
             Debug.Assert(versionMajor == 1);
-            Debug.Assert(versionMinor <= framesPerSecond);
+            Debug.Assert(versionMinor <= VERSION_MINOR);
             uint magic = bin.ReadUInt32();
             if (magic != MAGIC_NONCE) {
                 return false;
@@ -808,7 +808,7 @@ public partial class GhostVehicle : MonoBehaviour {
         bool Load_v_1_x_Data(BinaryReader bin, ushort versionMajor, ushort versionMinor)
         {
             Debug.Assert(versionMajor == 1);
-            Debug.Assert(versionMinor <= framesPerSecond);
+            Debug.Assert(versionMinor <= VERSION_MINOR);
 
             if (versionMinor <= 9) {
                 // In hindsight, the first version of the pickup simulator should not be supported
@@ -842,9 +842,9 @@ public partial class GhostVehicle : MonoBehaviour {
             } else {
                 ReadInt16List(pickupsOnField, bin);
             }
-            if (versionMinor > 8 && versionMinor < framesPerSecond) {
+            if (versionMinor > 8 && versionMinor < VERSION_MINOR) {
                 ReadPickupListOld(pickupsClaimed, bin);
-            } else if (versionMinor >= framesPerSecond) {
+            } else if (versionMinor >= VERSION_MINOR) {
                 ReadPickupList(pickupsClaimed, bin);
             }
             ReadInt32List(trafficSeeds, bin);
