@@ -1125,9 +1125,7 @@ public partial class GhostVehicle : MonoBehaviour {
         }
         string path = GetGhostSavePath() + "/ghost";
 
-        bool passed = SaveDataToPath(path + ".dat", instance.current);
-
-        return passed;
+        return SaveDataToPath(path + ".dat", instance.current);
     }
 
     public static bool Load(string name = DefaultGhostName,bool overwriteBest = false, bool owned = true)
