@@ -770,7 +770,7 @@ public class GameOverScreen : MonoBehaviour
     {
         bool b = !CloudSettings.GetBoolean("revives", false);
         b |= hasBeenEnabled;
-        b |= GameData.GetTotalCoinCount() < 20;
+        b |= GameData.GetTotalCoinCount() < COINS_FOR_REVIVE;
         b |= reviveAdQueued;
         b |= (wasChallengingReplay || wasWatchingReplay);
 
@@ -793,7 +793,7 @@ public class GameOverScreen : MonoBehaviour
     {
         reviveDialog.Show(
         Translation.Get("gameoverscreen.revive"),
-            Translation.Format("gameoverscreen.revive.popup.coins", 20),
+            Translation.Format("gameoverscreen.revive.popup.coins", COINS_FOR_REVIVE),
             null,
             false, (result) =>
             {
@@ -804,7 +804,7 @@ public class GameOverScreen : MonoBehaviour
                 }
                 else
                 {
-                    GameData.SpendCoinsOnRevive(20);
+                    GameData.SpendCoinsOnRevive(COINS_FOR_REVIVE);
                     Revive();
                 }
             }, REVIVE_TIMEOUT, Translation.Get("popup.cancel"), Translation.Get("popup.sure"));
