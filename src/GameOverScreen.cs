@@ -387,11 +387,11 @@ public class GameOverScreen : MonoBehaviour
     {
         // Stubs are cloned from the inactive template, so each clone has to be activated. Each one
         // fills the next slot of the array that AllocateMissionList sized.
-        var go = GameObject.Instantiate<Transform>(missionStubTemplate, missionsRoot).GetComponent<MissionStub>();
-        go.gameObject.SetActive(true);
+        var stub = GameObject.Instantiate<Transform>(missionStubTemplate, missionsRoot).GetComponent<MissionStub>();
+        stub.gameObject.SetActive(true);
         Sprite sprite = String.IsNullOrEmpty(icon) ? null : Resources.Load<Sprite>("icons/"+icon);
-        go.SetValues(id, name, description, ratio, rewards, qtys, sprite);
-        missions[missionIndex++] = go;
+        stub.SetValues(id, name, description, ratio, rewards, qtys, sprite);
+        missions[missionIndex++] = stub;
     }
 
     void FillMissionsScreen()
