@@ -12,15 +12,15 @@ public class PackPreviewObject : MonoBehaviour
 		for (int i = 0; i < pack.productIDs.Length; i++) {
 			// Each product ID is matched first against vehicles, then against costumes. IDs that
 			// match neither are skipped.
-			VehicleInfo isVehicle = Array.Find(VehicleInfoSet.instance.data, (VehicleInfo x) => x.id == pack.productIDs[i]);
-			if (isVehicle != null) { 
-				AssignSkinToSlot(SpawnVehicleForDiorama(isVehicle.index));
+			VehicleInfo vehicleInfo = Array.Find(VehicleInfoSet.instance.data, (VehicleInfo x) => x.id == pack.productIDs[i]);
+			if (vehicleInfo != null) { 
+				AssignSkinToSlot(SpawnVehicleForDiorama(vehicleInfo.index));
 				continue;
 			}
 
-			CostumeItemInfo isCostume = Array.Find(CostumeInfoSet.instance.data, (CostumeItemInfo x) => x.GetId() == pack.productIDs[i]);
-			if (isCostume != null) {
-				AssignSkinToSlot(SpawnCostumeForDiorama(isCostume.index));
+			CostumeItemInfo costumeInfo = Array.Find(CostumeInfoSet.instance.data, (CostumeItemInfo x) => x.GetId() == pack.productIDs[i]);
+			if (costumeInfo != null) {
+				AssignSkinToSlot(SpawnCostumeForDiorama(costumeInfo.index));
 				continue;
 			}
 		}
