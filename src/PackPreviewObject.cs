@@ -30,7 +30,7 @@ public class PackPreviewObject : MonoBehaviour
 	Transform SpawnVehicleForDiorama(int id) {
 		GameObject vehicle = VehicleInfoSet.instance.data[id].LoadPrefab();
 
-		GameObject vehicle_object = Instantiate(vehicle, transform) as GameObject;
+		GameObject vehicle_object = Instantiate(vehicle, transform);
 		vehicle_object.transform.localPosition = Vector3.zero;
 
 		// Rigidbodies are made kinematic so the display vehicle does not fall or get pushed around

@@ -500,7 +500,7 @@ public class PackScreen : MonoBehaviour
         // Clones the template tab until there are maxItems tabs. Index 0 is the template itself.
         for(int i = 1; i < maxItems; i++)
         {
-            GameObject o = Instantiate(content.gameObject) as GameObject;
+            GameObject o = Instantiate(content.gameObject);
             packContentTabs.Add(o.GetComponent<PackScreenItem>());
             RectTransform rt = o.transform as RectTransform;
 
