@@ -45,8 +45,7 @@ public class PackPreviewObject : MonoBehaviour
 			mr.gameObject.layer = gameObject.layer;
 		}
 
-		Rigidbody[] rBodies = vehicle_object.GetComponentsInChildren<Rigidbody>();
-		foreach (Rigidbody rBody in rBodies) {
+		foreach (Rigidbody rBody in vehicle_object.GetComponentsInChildren<Rigidbody>()) {
 			rBody.isKinematic = true;
 		}
 
