@@ -11,9 +11,9 @@ public class DraranorCompassWrapper
 			"YOUR_ZONE_ID_2"
 		}, null);
 		// Each service round starts when a game starts.
-		GameManager.onGameStarted = (Action)Delegate.Combine(GameManager.onGameStarted, new Action(DraranorCompass.StartRound));
-		DraranorCompass.onGrantDigitalProductItem = (Action<string, int>)Delegate.Combine(DraranorCompass.onGrantDigitalProductItem, new Action<string, int>(DraranorCompassWrapper.HandleGrantDigitalProductItem));
-		DraranorCompass.onApplySessionStats = (Action)Delegate.Combine(DraranorCompass.onApplySessionStats, new Action(DraranorCompassWrapper.HandleSyncCompassStats));
+		GameManager.onGameStarted += DraranorCompass.StartRound;
+		DraranorCompass.onGrantDigitalProductItem += HandleGrantDigitalProductItem;
+		DraranorCompass.onApplySessionStats += HandleSyncCompassStats;
 	}
 
 	private static void HandleGrantDigitalProductItem(string product, int quantity)
