@@ -28,21 +28,19 @@ public class DraranorCompassWrapper
 		}
 		else
 		{
-			VehicleInfoSet instance = VehicleInfoSet.instance;
-			int index = instance.GetIndex(product);
-			if (index != -1)
+			int vehicleIndex = VehicleInfoSet.instance.GetIndex(product);
+			if (vehicleIndex != -1)
 			{
-				GameData.SetVehicleUnlocked(index);
+				GameData.SetVehicleUnlocked(vehicleIndex);
 				GameData.Save();
 				GameManager.instance.LoadVehicleSelectionScene(false, false);
 			}
 			else
 			{
-				CostumeInfoSet instance2 = CostumeInfoSet.instance;
-				int index2 = instance2.GetIndex(product);
-				if (index2 != -1)
+				int costumeIndex = CostumeInfoSet.instance.GetIndex(product);
+				if (costumeIndex != -1)
 				{
-					GameData.SetCostumeUnlocked(index2);
+					GameData.SetCostumeUnlocked(costumeIndex);
 					GameData.Save();
 					GameManager.instance.LoadCostumeSelectionScene(false);
 				}
@@ -64,7 +62,7 @@ public class DraranorCompassWrapper
 		DraranorCompass.IncrementStat("car_flips", GameData.carFlips);
 		DraranorCompass.IncrementStat("trees_hit", GameData.treesHit);
 		DraranorCompass.IncrementStat("coins_collected", GameData.coinsCollected);
-		string[] array = new string[]
+		string[] themeNames = new string[]
 		{
 			"FailyFields",
 			"DustyCanyon",
@@ -76,7 +74,7 @@ public class DraranorCompassWrapper
 		};
 		// An index outside the seven theme names yields an empty suffix, so the run is counted
 		// under the bare "theme_runs_" stat.
-		string text = (ThemeInfo.currentIndex >= array.Length || ThemeInfo.currentIndex < 0) ? string.Empty : array[ThemeInfo.currentIndex];
-		DraranorCompass.IncrementStat("theme_runs_" + text, 1);
+		string themeName = (ThemeInfo.currentIndex >= themeNames.Length || ThemeInfo.currentIndex < 0) ? string.Empty : themeNames[ThemeInfo.currentIndex];
+		DraranorCompass.IncrementStat("theme_runs_" + themeName, 1);
 	}
 }
