@@ -21,7 +21,7 @@ public class HomeScreen : MonoBehaviour
 
 	private Button settingsButton;
 	private Button iapShopButton;
-	private Button notifactionsButton;
+	private Button notificationsButton;
 	
 	private GameObject mainObj;
 	private GameObject updateLock;
@@ -73,10 +73,10 @@ public class HomeScreen : MonoBehaviour
 
 		notificationArea = buttons.Find("NotificationArea").GetComponent<NotificationArea>();
 		buttons.Find("NotificationArea/ScreenDimmer").GetComponent<Button>().onClick.AddListener(CloseNotificationDrawer);
-		notifactionsButton = buttons.Find("NotificationsButton").GetComponent<Button>();
-		notifactionsButton.onClick.AddListener(() =>
+		notificationsButton = buttons.Find("NotificationsButton").GetComponent<Button>();
+		notificationsButton.onClick.AddListener(() =>
 		{ 
-			OpenNotifactionDrawer();
+			OpenNotificationDrawer();
 		});
 		notificationsIndicator = buttons.Find("NotificationsButton/Counter/text").GetComponent<Text>();
 
@@ -109,7 +109,7 @@ public class HomeScreen : MonoBehaviour
 		});
 
 		// Sets the initial button visibility and count before the first enable.
-		RefreshNotifactionButton();
+		RefreshNotificationButton();
 
 		transactionStatusObj = transform.Find("TransactionStatus").gameObject;
 		transactionStatusText = transactionStatusObj.transform.Find("Text").GetComponent<Text>();
@@ -243,12 +243,12 @@ public class HomeScreen : MonoBehaviour
 		mainObj.SetActive(!locked); // hide the menu ui while in the store room
 	}
 
-	private void OpenNotifactionDrawer()
+	private void OpenNotificationDrawer()
 	{
 		AudioManager.instance.PlaySoundEffect(AudioManager.SoundType.UI_WooshIn);
 
 		notificationArea.gameObject.SetActive(true);
-		notifactionsButton.gameObject.SetActive(false);
+		notificationsButton.gameObject.SetActive(false);
 	}
 
 	private void CloseNotificationDrawer()
@@ -256,12 +256,12 @@ public class HomeScreen : MonoBehaviour
 		AudioManager.instance.PlaySoundEffect(AudioManager.SoundType.UI_WooshIn);
 
 		notificationArea.gameObject.SetActive(false);
-		RefreshNotifactionButton();
+		RefreshNotificationButton();
 	}
 
 	private void OnNotificationAdded(DraranorMessages.Notification note)
 	{
-		 RefreshNotifactionButton();
+		 RefreshNotificationButton();
 	}
 	private void OnNotificationRemoved()
 	{
@@ -273,11 +273,11 @@ public class HomeScreen : MonoBehaviour
 		 }
 	}
 
-	private void RefreshNotifactionButton()
+	private void RefreshNotificationButton()
 	{
 		int notificationsCount = DraranorMessages.GetNotificationsCount();
 		// The button is hidden when there are no notifications, so the counter never shows 0.
-		notifactionsButton.gameObject.SetActive(notificationsCount > 0);
+		notificationsButton.gameObject.SetActive(notificationsCount > 0);
 		notificationsIndicator.text = notificationsCount.ToString();
 	}
 
