@@ -34,7 +34,7 @@ public class IntroController : MonoBehaviour
 		roadHalfLength = roadLength / 2;
 		// Integer division drops any remainder: a 400 road with 30-long sections gives 13
 		// sections, and the leftover length is never filled.
-		numRoadSections = (int) roadLength / (int) roadSectionLength;
+		numRoadSections = roadLength / (int) roadSectionLength;
 	}
 
 	void Start () 
