@@ -268,9 +268,6 @@ public static class GameData
 	}
 
 	/// <summary>
-	/// Owned: the drivers' own two, one unlocked or bought, or the free one of a location reached.
-	/// </summary>
-	/// <summary>
 	/// Listed in the garage: owned, or of a location reached.
 	/// </summary>
 	public static bool GetVehicleUnlocked(int index)
@@ -286,6 +283,9 @@ public static class GameData
 		save.trial = -1;
 	}
 
+	/// <summary>
+	/// Owned: the drivers' own two, one unlocked or bought, or the free one of a location reached.
+	/// </summary>
 	public static bool GetCostumeAvailable(int index)
 	{
 		CostumeItemInfo costume = CostumeInfoSet.instance.data[index];
