@@ -115,11 +115,11 @@ public class ItemPreviewSystem : MonoBehaviour
 
 
 	//This method prepares the game object to render by setting position, camera frustum and light stuff
-	void ConfigureCaptureRig(GameObject obj, float xOffset = 0, float y0ffset = 0) {
-		ConfigureCaptureRig(obj, null, xOffset, y0ffset);
+	void ConfigureCaptureRig(GameObject obj, float xOffset = 0, float yOffset = 0) {
+		ConfigureCaptureRig(obj, null, xOffset, yOffset);
 	}
 
-	void ConfigureCaptureRig(GameObject obj, ItemCamera cam, float xOffset = 0, float y0ffset = 0)
+	void ConfigureCaptureRig(GameObject obj, ItemCamera cam, float xOffset = 0, float yOffset = 0)
 	{
 		// The scene's main light is turned off during capture and turned back on at the end of
 		// RenderToRenderTexture, so the two must always be called as a pair.
@@ -147,7 +147,7 @@ public class ItemPreviewSystem : MonoBehaviour
 			// distance cameraZ. For example, width 2, edge 0.2 and z 8 give 2*atan(1.2/8), about
 			// 17 degrees.
 			camera.fieldOfView = 2 * Mathf.Atan((width / 2 + renderEdgeWidth) / cameraZ) * Mathf.Rad2Deg;
-			camera.transform.localPosition = new Vector3(xOffset, y0ffset, cameraZ);
+			camera.transform.localPosition = new Vector3(xOffset, yOffset, cameraZ);
 			camera.transform.rotation = defualtRotation;
 		}
 
@@ -349,7 +349,7 @@ public class ItemPreviewSystem : MonoBehaviour
 		List<ItemPreviewObject> pool;
 		ItemPreviewObject prefab;
 
-		static System.Predicate<ItemPreviewObject> ads = (ItemPreviewObject poolItem) => {
+		static System.Predicate<ItemPreviewObject> isInactive = (ItemPreviewObject poolItem) => {
 			return !poolItem.gameObject.activeSelf;
 		} ;
 
@@ -366,7 +366,7 @@ public class ItemPreviewSystem : MonoBehaviour
 		{
 			// The pool reuses the first inactive instance. An object that is left active is never
 			// handed out again.
-			ItemPreviewObject obj = Array.Find(pool.ToArray(), ItemPool.ads);
+			ItemPreviewObject obj = Array.Find(pool.ToArray(), ItemPool.isInactive);
 
 			//If nothing available, make a new one
 			if (obj == null) {
