@@ -168,7 +168,7 @@ public class ItemPreviewSystem : MonoBehaviour
 	{
 		ConfigureCaptureRig(obj, xOffset, yOffset);
 		GetTemporaryRenderTexture(renderSize);
-		RenderToRenderTexture(obj, rTexture, xOffset, xOffset);
+		RenderToRenderTexture(obj, rTexture, xOffset, yOffset);
 
 		// read image pixels
 		Texture2D render = new Texture2D(rTexture.width, rTexture.height, TextureFormat.RGBA32, false);
