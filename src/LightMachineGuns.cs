@@ -34,7 +34,7 @@ public class LightMachineGuns : MonoBehaviour
 
 	public void AttachGunToMount(Transform mount)
 	{
-		GameObject gun = Instantiate(gunPrefab, mount.position, mount.rotation) as GameObject;
+		GameObject gun = Instantiate(gunPrefab, mount.position, mount.rotation);
 		gun.transform.parent = mount;
 
 		// attached to base for easy animation

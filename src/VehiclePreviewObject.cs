@@ -18,7 +18,7 @@ public class VehiclePreviewObject : ItemPreviewObject
 
 		// A new vehicle is made on every Skin call. OnReleased destroys it when the preview goes
 		// back to the pool.
-		vehicle = Instantiate(thisVehicle, transform) as GameObject;
+		vehicle = Instantiate(thisVehicle, transform);
 		vehicle.transform.localPosition = Vector3.zero;
 		vehicle.GetComponentInChildren<VehicleAbilityManager>().enabled = false;
 
