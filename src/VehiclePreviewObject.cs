@@ -14,11 +14,11 @@ public class VehiclePreviewObject : ItemPreviewObject
 
 	public override void Skin(int index)
 	{
-		GameObject thisVehicle = VehicleInfoSet.instance.data[index].LoadPrefab();
+		GameObject vehiclePrefab = VehicleInfoSet.instance.data[index].LoadPrefab();
 
 		// A new vehicle is made on every Skin call. OnReleased destroys it when the preview goes
 		// back to the pool.
-		vehicle = Instantiate(thisVehicle, transform);
+		vehicle = Instantiate(vehiclePrefab, transform);
 		vehicle.transform.localPosition = Vector3.zero;
 		vehicle.GetComponentInChildren<VehicleAbilityManager>().enabled = false;
 
