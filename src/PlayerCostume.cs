@@ -45,12 +45,12 @@ public class PlayerCostume : MonoBehaviour
 		{
 			this.SetDollMeshFilters();
 		}
-		MeshFilter[] componentsInChildren = costumePrefab.GetComponentsInChildren<MeshFilter>();
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		MeshFilter[] costumeMeshes = costumePrefab.GetComponentsInChildren<MeshFilter>();
+		for (int i = 0; i < costumeMeshes.Length; i++)
 		{
 			// Meshes are matched by child order, so the costume prefab's filters must line up with
 			// the filtered doll list; a prefab with more meshes than the doll runs past the array.
-			this.dollMeshes[i].sharedMesh = componentsInChildren[i].mesh;
+			this.dollMeshes[i].sharedMesh = costumeMeshes[i].mesh;
 		}
 		// The prefab instance is destroyed once its meshes are copied, so callers must pass a
 		// throwaway instance.
