@@ -22,9 +22,9 @@ public class ItemPreviewSystem : MonoBehaviour
 	GameObject lightingRig; GameObject[] lightingRigLights;
 
 	bool setup;
-	Quaternion defualtRotation;
+	Quaternion defaultRotation;
 	RenderTexture rTexture;
-	int lastRTwidth, lastRThieght;
+	int lastRTwidth, lastRTheight;
 
 	FileCache imagecache;
 	Dictionary<string, Sprite> images;
@@ -47,7 +47,7 @@ public class ItemPreviewSystem : MonoBehaviour
 		imagesOrder = new List<string>();
 
 		camera = GetComponentInChildren<Camera>(true);
-		defualtRotation = camera.transform.rotation;
+		defaultRotation = camera.transform.rotation;
 		spawnPoint = transform.Find("RenderPosition");
 
 		Transform rootPool = transform.Find("Pool");
@@ -103,12 +103,12 @@ public class ItemPreviewSystem : MonoBehaviour
 		if (rTexture != null) {
 			// The texture is reused while the size stays the same. It goes back to the pool only
 			// when the size changes.
-			if (lastRThieght == Height && lastRTwidth == Width)
+			if (lastRTheight == Height && lastRTwidth == Width)
 				return;
 			RenderTexture.ReleaseTemporary(rTexture);
 		}
 
-		lastRThieght = Height;
+		lastRTheight = Height;
 		lastRTwidth = Width;
 		rTexture = RenderTexture.GetTemporary(Width, Height, 16, RenderTextureFormat.ARGB32);
 	}
@@ -148,7 +148,7 @@ public class ItemPreviewSystem : MonoBehaviour
 			// 17 degrees.
 			camera.fieldOfView = 2 * Mathf.Atan((width / 2 + renderEdgeWidth) / cameraZ) * Mathf.Rad2Deg;
 			camera.transform.localPosition = new Vector3(xOffset, yOffset, cameraZ);
-			camera.transform.rotation = defualtRotation;
+			camera.transform.rotation = defaultRotation;
 		}
 
 		for (int i = 0; i < lightingRigLights.Length; i++)

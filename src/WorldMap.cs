@@ -546,7 +546,7 @@ public class WorldMap : MonoBehaviour
 					if(totalDistance < nextLocationDistance) {
 						thisNode.SetProgression(GetRoadProgression(i, totalDistance));
 
-						SetCurrentPositonMarker(thisNode.progressionLine.endPosition, thisNode.progressionLine.endDirection);
+						SetCurrentPositionMarker(thisNode.progressionLine.endPosition, thisNode.progressionLine.endDirection);
 						farthestUnlockedLocationIndex = i;
 
 						mapLocations[i + 1].SetLabel(Translation.Format("mapscreen.mtogo", Mathf.FloorToInt(nextLocationDistance - totalDistance)));
@@ -830,7 +830,7 @@ public class WorldMap : MonoBehaviour
 					// moves the scroll view so the marker stays where that focus put it.
 					if(focusMe) {
 						focusMe = false;
-						SetCurrentPositonMarker(position, direction);
+						SetCurrentPositionMarker(position, direction);
 						FocusOnLocation(position, focusTarget.position, 2.5f);
 
 						// Progress must not advance while the focus is still animating, or the
@@ -842,7 +842,7 @@ public class WorldMap : MonoBehaviour
 					} else {
 						var displacementDelta = lineEndCap.position - position;
 
-						SetCurrentPositonMarker(position, direction);
+						SetCurrentPositionMarker(position, direction);
 
 						// Hack to scroll in scroll rect - move the scroll rect so the lineEndCap is always in the center
 						scrollview.transform.position += displacementDelta;
@@ -1456,7 +1456,7 @@ public class WorldMap : MonoBehaviour
 
 	#region Current Progression Markers
 
-	public void SetCurrentPositonMarker(Vector3 position, Vector3 direction)
+	public void SetCurrentPositionMarker(Vector3 position, Vector3 direction)
 	{
 		lineEndCap.position = position;
 		markerFacingRight = direction.x > 0;
