@@ -1,5 +1,3 @@
-using System;
-
 public class DraranorCompassWrapper
 {
 	public static void Setup()
